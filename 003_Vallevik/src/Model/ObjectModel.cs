@@ -1,0 +1,11 @@
+namespace Vallevik.Model
+{
+    /// <summary>
+    /// Generic id and name pair.
+    /// </summary>
+    public class ObjectModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}
