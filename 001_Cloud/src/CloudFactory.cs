@@ -15,6 +15,9 @@ namespace Cloud
                 case "qiniu":
                     c = new Qiniu7._0.QiNiuCloud7(ci, loadEnum);
                     break;
+                case "txyun":
+                    c = new Txyun.TxCloud(ci, loadEnum);
+                    break;
                 case "txyun4.0":
                     c = new Txyun4._0.TxCloud4(ci, loadEnum);
                     break;

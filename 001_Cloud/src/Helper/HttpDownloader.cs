@@ -233,27 +233,24 @@ namespace Cloud.Helper
                         {
                             buffer = new byte[downloadSetting.BufferSize];
                         }
-                        // Progress is counted after the next read, so the first chunk's bytes are
-                        // never added to currentOffset; the forced 100% report after the loop
-                        // hides that gap.
                         int lenght = stream.Read(buffer, 0, buffer.Length);
                         while (lenght != 0)
                         {
                             fileStream.Write(buffer, 0, lenght);
+                            currentOffset += lenght;
+                                changeArgs.CurrentSize = currentOffset;
+                                DoProcessChangedEvent(changeArgs);
+                                // A cancel returns false with Error unset; the caller sees
+                                // Cancelled and stops retrying.
+                                if (changeArgs.Cancel)
+                                {
+                                    return false;
+                                }
                             if (buffer.Length != downloadSetting.BufferSize)
                             {
                                 buffer = new byte[downloadSetting.BufferSize];
                             }
                             lenght = stream.Read(buffer, 0, buffer.Length);
-                            currentOffset += lenght;
-                                changeArgs.CurrentSize = currentOffset;
-                                DoProcessChangedEvent(changeArgs);
-                                // Cancel returns true with Error unset, so the caller stops
-                                // retrying and treats a cancelled download as a success.
-                                if (changeArgs.Cancel)
-                                {
-                                    return true;
-                                }
                         }
                             changeArgs.CurrentSize = changeArgs.TotalSize;
                             DoProcessChangedEvent(changeArgs);
@@ -371,7 +368,7 @@ namespace Cloud.Helper
 
                 flag = DownloadFile(url, savePath, currentLength, totalSize.Value);
 
-                if (flag)
+                if (flag || complateArgs.Cancelled)
                 {
                     break;
                 }

@@ -209,6 +209,7 @@ namespace Cloud.Qiniu7._0
         /// <returns></returns>
         public override bool Upload(string serverFileName, string localFilePath, ResumeInfo resumeUpInfo)
         {
+            uploadCancelStatus = false;
             resumeUploader.uploadFile(localFilePath, serverFileName, resumeUpInfo == null ? null : (ResumeRecord)resumeUpInfo.LastInfo);
             // The result comes from the completion callback, so it reflects this upload only if
             // uploadFile returns after that callback has run.
@@ -221,8 +222,7 @@ namespace Cloud.Qiniu7._0
         }
         public override void CancelUpload()
         {
-            // Cancellation is a flag read by the SDK through the cancel callback, and nothing
-            // resets it.
+            // Cancellation is a flag read by the SDK through the cancel callback; Upload clears it.
             uploadCancelStatus = true;
         }
         public override String GetUrl()

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using VallevikServer;
+using Xunit;
+
+namespace Vallevik.Tests
+{
+    /// <summary>One object store in a fresh temp folder and the backend stand-in on a free port, for every test.</summary>
+    public class ServerFixture : IDisposable
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "vallevik-tests-" + Guid.NewGuid().ToString("N"));
+        public BackendServer Server { get; }
+        public int Port { get; }
+
+        public ServerFixture()
+        {
+            Environment.SetEnvironmentVariable("VALLEVIK_CLOUD_ROOT", Root);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Server = new BackendServer(Port);
+            Server.Start();
+        }
+
+        public static string NewFile(int size, int seed = 1)
+        {
+            var data = new byte[size];
+            new Random(seed).NextBytes(data);
+            var path = Path.Combine(Path.GetTempPath(), "vallevik-src-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllBytes(path, data);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}
