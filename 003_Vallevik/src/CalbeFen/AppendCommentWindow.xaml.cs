@@ -4,7 +4,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using Vallevik.View;
 using System.Windows.Threading;
-using Vallevik.Common;
 using Vallevik.ViewModel;
 
 namespace Vallevik.CalbeFen

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Vallevik.Core.View;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.Services;
 using Vallevik.View;
 

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using Vallevik.Model;
 using Vallevik.Helper;
 using Vallevik.CalbeFen;
-using Vallevik.Core.Controls;
-using Vallevik.Model.Extands;
 
 namespace Vallevik.Converter
 {

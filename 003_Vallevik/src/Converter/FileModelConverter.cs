@@ -1,5 +1,5 @@
 using Vallevik.Model.Api_Entites;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.Model.FileModel;
 
 namespace Vallevik.Converter

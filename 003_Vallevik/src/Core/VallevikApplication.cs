@@ -4,6 +4,7 @@ using System.Net;
 using System.Windows;
 using System.Windows.Threading;
 using Vallevik.Model;
+using Vallevik.Services;
 using Vallevik.Storage;
 using Vallevik.Storage.Qiniu;
 
@@ -47,6 +48,7 @@ namespace Vallevik.Core
             ServicePointManager.DefaultConnectionLimit = 100;
 
             GlobalContext.Current.SystemConfig = SystemConfigModel.Load();
+            GlobalContext.Current.ServiceInfo = SystemConfigService.GetServiceInfo(GlobalContext.Current.BasicParam).Result ?? new ServiceInfo();
 
             // Upload tokens are fetched through the cache on demand rather than at start.
             QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;

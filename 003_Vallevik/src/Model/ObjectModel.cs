@@ -9,3 +9,10 @@ namespace Vallevik.Model
         public string Name { get; set; }
     }
 }
+
+namespace Vallevik.Model
+{
+    public class RefuseReason : ObjectModel
+    {
+    }
+}

@@ -28,7 +28,7 @@ namespace Vallevik.Model
         {
             LogManager.GetLogger("config").Info("begin load config");
             SystemConfigModel configModel = null;
-            ConfigPath = Path.Combine(GlobalContext.ConfigRootPath, "Config.json");
+            ConfigPath = Path.Combine(Vallevik.GlobalContext.ConfigRootPath, "Config.json");
             if (File.Exists(ConfigPath))
             {
                 // A file that exists but is empty deserializes to null, which is then returned to
@@ -49,7 +49,7 @@ namespace Vallevik.Model
             {
                 // The directory is created on first save, so Load works even before the directory
                 // exists.
-                if (!Directory.Exists(GlobalContext.ConfigRootPath)) Directory.CreateDirectory(GlobalContext.ConfigRootPath);
+                if (!Directory.Exists(Vallevik.GlobalContext.ConfigRootPath)) Directory.CreateDirectory(Vallevik.GlobalContext.ConfigRootPath);
                 File.WriteAllText(ConfigPath, JsonConvert.SerializeObject(this), Encoding.UTF8);
             }
             catch (Exception ex)

@@ -53,7 +53,7 @@ namespace Vallevik.Services
             }, basicParam);
         }
 
-        public static BoolApiResponse UpdatePhotoGrapherInfo(Api_Entites.UpdateUserInfo userInfo, BasicParam basicParam)
+        public static BoolApiResponse UpdatePhotoGrapherInfo(Model.Api_Entites.UpdateUserInfo userInfo, BasicParam basicParam)
         {
             return HttpService.GetBoolResponse("/api/services/app/photographer/UpdatePhotographer", userInfo, basicParam);
         }
@@ -74,7 +74,7 @@ namespace Vallevik.Services
         /// <summary>
         /// Complaints go to the order endpoint, not the photographer one.
         /// </summary>
-        public static ApiResponse SubmitComplaint(Api_Entites.ComplaintInfo info, BasicParam basicParam)
+        public static ApiResponse SubmitComplaint(Model.Api_Entites.ComplaintInfo info, BasicParam basicParam)
         {
             return HttpService.GetResponse("/api/services/app/order/SubmitComplaint", info, basicParam);
         }

@@ -65,7 +65,7 @@ namespace Vallevik.Services
             }, basicParam);
         }
 
-        public static BoolApiResponse UpdateStudioInfo(Api_Entites.UpdateUserInfo userInfo, BasicParam basicParam)
+        public static BoolApiResponse UpdateStudioInfo(Model.Api_Entites.UpdateUserInfo userInfo, BasicParam basicParam)
         {
             return HttpService.GetBoolResponse("/api/services/app/studio/UpdateStudio", userInfo, basicParam);
         }
@@ -184,11 +184,11 @@ namespace Vallevik.Services
             return HttpService.GetResponse<List<DepositType>>("/api/services/app/studio/"+(isBusy?"Busy":"Unwanted"), null, basicParam);
         }
 
-        public static ApiResponse<Api_Entites.StudioSearchResponse> GetStudioByMainPage(int? priceA, int? priceB, string key, int? photoTypeId, int pageIndex, BasicParam basicParam)
+        public static ApiResponse<Model.Api_Entites.StudioSearchResponse> GetStudioByMainPage(int? priceA, int? priceB, string key, int? photoTypeId, int pageIndex, BasicParam basicParam)
         {
             // pageIndex is sent as MaxResultCount, so it sets how many results come back; null
             // price bounds and photo type go out as nulls.
-            return HttpService.GetResponse<Api_Entites.StudioSearchResponse>("/api/services/app/searchEngine/SearchStudio", new
+            return HttpService.GetResponse<Model.Api_Entites.StudioSearchResponse>("/api/services/app/searchEngine/SearchStudio", new
             {
                 Name= key,
                 MaxResultCount = pageIndex,

@@ -1,5 +1,5 @@
 using Vallevik.Model;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 
 namespace Vallevik.Services
 {

@@ -39,9 +39,9 @@ namespace Vallevik.Services
             return HttpService.GetResponse<ServiceInfo>("/api/services/app/systemConfiguration/GetServiceInfo", new { ClientType = GlobalContext.ClientType }, basicParam);
         }
 
-        public static ApiResponse<List<Core.Model.RefuseReason>> GetRefuseReason(BasicParam basicParam)
+        public static ApiResponse<List<RefuseReason>> GetRefuseReason(BasicParam basicParam)
         {
-            return HttpService.GetResponse<List<Core.Model.RefuseReason>>("/api/services/app/systemConfiguration/GetAllRefuseReason", null, basicParam);
+            return HttpService.GetResponse<List<RefuseReason>>("/api/services/app/systemConfiguration/GetAllRefuseReason", null, basicParam);
         }
 
         public static BoolApiResponse SendUpdateSmsCode(Model.Enums.UserType userType, BasicParam basicParam)

@@ -56,9 +56,7 @@ namespace Vallevik.Storage
             downloadClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadClient_DownloadFileCompleted);
             try
             {
-                // The target folder is LocalPath up to its last backslash. A path with no
-                // backslash makes Substring throw, and the catch below reports that as a failure.
-                var folder = this.File.LocalPath.Substring(0, File.LocalPath.LastIndexOf('\\'));
+                var folder = Path.GetDirectoryName(File.LocalPath);
                 if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Vallevik.Model;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 
 namespace Vallevik.TemplateSelector
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Vallevik.Model;
 using GalaSoft.MvvmLight.Messaging;
 using Vallevik.Helper;
-using Vallevik.Configuration;
 
 namespace Vallevik.View
 {

@@ -9,12 +9,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Vallevik.Model.FileModel;
-using Vallevik.Model.ResultModel;
 using Vallevik.ViewModel;
 using System.Threading.Tasks;
 using System.Threading;
 using Vallevik.Helper;
-using Vallevik.Utility;
 
 namespace Vallevik.View
 {

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Vallevik.Model;
-using Vallevik.Core.Interface;
-using Vallevik.Interface.Presenter;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace Vallevik.View

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using Vallevik.Model;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.Helper;
 using System.IO;
 using Vallevik.Services;

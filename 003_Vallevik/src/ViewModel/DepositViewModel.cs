@@ -2,9 +2,8 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System;
-using Vallevik.Helpers;
 using Vallevik.Model;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.Services;
 
 namespace Vallevik.ViewModel

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections.Generic;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using System.IO;
 using OfficeOpenXml.Style;
 using OfficeOpenXml;

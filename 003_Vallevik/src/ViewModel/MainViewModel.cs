@@ -7,14 +7,13 @@ using System.Windows;
 using System.Windows.Input;
 using Vallevik.Helper;
 using Vallevik.Model;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.CalbeFen;
 using Vallevik.View;
 using Vallevik.Model.Api_Entites;
 using Vallevik.Services;
 using Vallevik.Storage;
 using System.Windows.Media;
-using Vallevik.Model.WorkPlan;
 namespace Vallevik.ViewModel
 {
 	public class MainViewModel : BaseViewModel

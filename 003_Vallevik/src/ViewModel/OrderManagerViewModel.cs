@@ -9,7 +9,7 @@ using Vallevik.Services;
 using Vallevik.CalbeFen;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using System.Threading;
 using Vallevik.Model.Api_Entites;
 using Vallevik.Storage;

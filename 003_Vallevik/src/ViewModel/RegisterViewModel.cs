@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows.Input;
 using Vallevik.Model;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.Services;
 using Vallevik.View;
 

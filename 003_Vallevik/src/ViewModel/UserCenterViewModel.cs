@@ -1,7 +1,7 @@
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using Vallevik.View;
 
 namespace Vallevik.ViewModel

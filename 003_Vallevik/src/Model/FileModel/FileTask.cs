@@ -1,8 +1,7 @@
 using Cloud;
-using Cloud.Enums;
+using static Cloud.Enums;
 using System;
 using System.IO;
-using Vallevik.Core.Controls;
 using Vallevik.Helper;
 using Vallevik.Model.Api_Entites;
 using Vallevik.Services;
@@ -161,7 +160,7 @@ namespace Vallevik.Model.FileModel
                 base.RaisePropertyChanged("ImageTage");
 
                 //修图状态
-                RepairStatus = imageTage == null ? Enums.RepairStatus.未返修 : Enums.RepairStatus.已返修;
+                RepairStatus = imageTage == null ? Enums.RepairStatus.未返修 : Enums.RepairStatus.返修中;
             }
         }
 
@@ -314,7 +313,7 @@ namespace Vallevik.Model.FileModel
             // gives 已完成, returned and not complete gives 已返修.
             if (isBack)
             {
-                RepairStatus = backComplete ? Enums.RepairStatus.已完成 : Enums.RepairStatus.已返修;
+                RepairStatus = backComplete ? Enums.RepairStatus.返修完成 : Enums.RepairStatus.返修中;
             }
 
             String dicRoot=Helper.DicretoryPathHelper.GetDirectoryPath(Parent);

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using Vallevik.Model;
 using System.Windows.Input;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using System.Threading.Tasks;
 using Vallevik.Services;
 using Vallevik.CalbeFen;

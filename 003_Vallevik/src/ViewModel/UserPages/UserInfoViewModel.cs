@@ -2,7 +2,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using Vallevik.Services;
 using Vallevik.View;
-using Vallevik.Model.Enums;
+using static Vallevik.Model.Enums;
 using System.Threading.Tasks;
 using Vallevik.Model;
 using System.Windows;

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using Vallevik.Model;
+using Vallevik.Model.Api_Entites;
+
+namespace Vallevik.Services
+{
+    /// <summary>
+    /// Order endpoints; an order is named by its Guid.
+    /// </summary>
+    public class OrderService
+    {
+        private const string Path = "/api/services/app/order/";
+
+        public static ApiResponse<OrderCreateResult> CreateOrder(CreateOrder order, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderCreateResult>(Path + "CreateOrder", order, basicParam);
+        }
+
+        /// <summary>
+        /// When an order with this time require would be due, as a date text.
+        /// </summary>
+        public static ApiResponse<string> GetBackTime(long timeRequireId, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<string>(Path + "GetBackTime", new { TimeRequireId = timeRequireId }, basicParam);
+        }
+
+        public static ApiResponse CancelOrder(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "CancelOrder", new { Guid = guid }, basicParam);
+        }
+
+        public static ApiResponse<OrderInfo> GetOrderDetail(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderInfo>(Path + "GetOrderDetail", new { Guid = guid }, basicParam);
+        }
+
+        /// <summary>
+        /// The badge counts of the status menus.
+        /// </summary>
+        public static ApiResponse<OrderCountDto> GetOrderCount(BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderCountDto>(Path + "GetOrderCount", null, basicParam);
+        }
+
+        public static ApiResponse ClearOrderCount(int typeId, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "ClearOrderCount", new { TypeId = typeId }, basicParam);
+        }
+
+        /// <summary>
+        /// Orders of a status menu (null for all), by key and dates ("yyyy-MM-dd" or empty).
+        /// </summary>
+        public static ApiResponse<OrderResponse> SerachOrder(int? typeId, string key, string begin, string end, int skipCount, int maxResultCount, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderResponse>(Path + "SerachOrder", new
+            {
+                TypeId = typeId,
+                Key = key,
+                BeginTime = begin,
+                EndTime = end,
+                SkipCount = skipCount,
+                MaxResultCount = maxResultCount
+            }, basicParam);
+        }
+
+        public static ApiResponse<string> CancelUpload(string messageGuid, string orderGuid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<string>(Path + "CancelUpload", new { MessageGuid = messageGuid, OrderGuid = orderGuid }, basicParam);
+        }
+
+        /// <summary>
+        /// The QR code text of the order's bill.
+        /// </summary>
+        public static ApiResponse<string> GetOrderPayQrCode(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<string>(Path + "GetOrderPayQrCode", new { Guid = guid }, basicParam);
+        }
+
+        /// <summary>
+        /// Asks for a repair; hasFiles says whether files to redo will be uploaded to the message.
+        /// </summary>
+        public static ApiResponse<OrderChatMessage> PostRepair(string guid, string description, List<long> examplePhotoIds, bool hasFiles, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderChatMessage>(Path + "PostRepair", new
+            {
+                Guid = guid,
+                Description = description,
+                ExamplePhotoIds = examplePhotoIds,
+                HasFiles = hasFiles
+            }, basicParam);
+        }
+
+        public static ApiResponse<ComplaintBaseDataResponse> GetComplaintBaseDataList(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<ComplaintBaseDataResponse>(Path + "GetComplaintBaseDataList", new { Guid = guid }, basicParam);
+        }
+    }
+}
