@@ -358,6 +358,17 @@ namespace VallevikServer
                 return null;
             });
 
+            On("file/GetFilePackage", c =>
+            {
+                var order = OrderOf(c, "OrderGuid");
+                var message = order.Chat.FirstOrDefault(m => m.Guid == c.Str("MessageGuid") && m.Folder != null);
+                if (message == null) { throw new ApiException("文件不存在"); }
+                var package = (JObject)message.Folder.DeepClone();
+                package["savePath"] = message.Data["savePath"];
+                package["isFullImage"] = true;
+                package["key"] = message.Guid;
+                return package;
+            });
             On("order/CreateOrder", c =>
             {
                 var photographer = As(c, 1);

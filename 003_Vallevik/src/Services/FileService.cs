@@ -22,6 +22,14 @@ namespace Vallevik.Services
         }
 
         /// <summary>
+        /// The folder of files an order message carries, to download under the order file root.
+        /// </summary>
+        public static ApiResponse<OrderFileContainerDto> GetFilePackage(string orderGuid, string messageGuid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<OrderFileContainerDto>("/api/services/app/file/GetFilePackage", new { OrderGuid = orderGuid, MessageGuid = messageGuid }, basicParam);
+        }
+
+        /// <summary>
         /// Attaches the uploaded folder to its order message once every file is up.
         /// </summary>
         public static ApiResponse UploadComplete(UploadCompleteInput input, BasicParam basicParam)
