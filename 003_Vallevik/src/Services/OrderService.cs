@@ -94,5 +94,45 @@ namespace Vallevik.Services
         {
             return HttpService.GetResponse<ComplaintBaseDataResponse>(Path + "GetComplaintBaseDataList", new { Guid = guid }, basicParam);
         }
+
+        /// <summary>
+        /// A 工作室 takes the order: the answer holds the files to retouch and the message the
+        /// results upload to.
+        /// </summary>
+        public static ApiResponse<AcceptOrderInfo> AcceptOrder(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse<AcceptOrderInfo>(Path + "AcceptOrder", new { Guid = guid }, basicParam);
+        }
+
+        /// <summary>
+        /// A 工作室 sends the order back, with a reason of GetAllRefuseReason.
+        /// </summary>
+        public static ApiResponse RefuseOrder(string guid, int reasonId, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "RefuseOrder", new { Guid = guid, ReasonId = reasonId }, basicParam);
+        }
+
+        /// <summary>
+        /// A 影楼 confirms the results; the order is settled to the 工作室.
+        /// </summary>
+        public static ApiResponse CompleteOrder(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "CompleteOrder", new { Guid = guid }, basicParam);
+        }
+
+        public static ApiResponse CommentOrder(string guid, int score, string comment, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "CommentOrder", new { Guid = guid, Score = score, Comment = comment }, basicParam);
+        }
+
+        public static ApiResponse AppendComment(string guid, string comment, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "AppendComment", new { Guid = guid, Comment = comment }, basicParam);
+        }
+
+        public static ApiResponse CancelComplaint(string guid, BasicParam basicParam)
+        {
+            return HttpService.GetResponse(Path + "CancelComplaint", new { Guid = guid }, basicParam);
+        }
     }
 }

@@ -48,10 +48,21 @@ namespace Vallevik.ViewModel
             DeleteDesignCommand = new RelayCommand<DesignRequire>(DeleteDesign);
             SelectedCKPCommand = new RelayCommand<PhotoRequireInfo>(SelectedCKP);
             DeleteCKPCommand = new RelayCommand<PhotoDto>(DeleteCKP);
-            SelectStudioIndexCommand = new RelayCommand<int>(i => StudioPanelIndex = i);
+            SelectStudioIndexCommand = new RelayCommand<int>(i =>
+            {
+                StudioPanelIndex = i;
+                if (i == 2) { GetFavoriteStudio(); }
+            });
+            SelectStudioCommand = new RelayCommand<Studio>(s =>
+            {
+                StudioId = s.Id;
+                StudioName = s.Name;
+            });
+            CollectStudioCommand = new RelayCommand<Studio>(s => Task.Factory.StartNew(() => PhotoStudioService.CollectStudio(s.Id, GlobalContext.Current.BasicParam)).ContinueWith(r => GetFavoriteStudio()));
+            RemoveStudioCommand = new RelayCommand<Studio>(s => Task.Factory.StartNew(() => PhotoStudioService.RemoveStudio(s.Id, GlobalContext.Current.BasicParam)).ContinueWith(r => GetFavoriteStudio()));
             SearchStudioCommand = new RelayCommand(SearchStudio);
             OnRecommendStuioIndexChangedCommand = new RelayCommand(SearchRecommandStudio);
-            OpenStudioCommand = new RelayCommand<StudioSimpleInfo>(OpenStudio);
+            OpenStudioCommand = new RelayCommand<Studio>(s => OpenStudio(s == null ? null : new StudioSimpleInfo { Id = s.Id, Name = s.Name }));
             ClearDemoPhotoCommand = new RelayCommand<PhotoDto>(ClearDemoPhoto);
             CreateTaskCommand = new RelayCommand(CreateTask);
 
@@ -988,6 +999,10 @@ namespace Vallevik.ViewModel
         public ICommand OpenStudioCommand { get; set; }
         public ICommand CollectStudioCommand { get; set; }
         public ICommand RemoveStudioCommand { get; set; }
+        /// <summary>
+        /// Puts a studio of the recommended or favourite list into StudioId and StudioName.
+        /// </summary>
+        public ICommand SelectStudioCommand { get; set; }
         public ICommand SearchStudioCommand { get; set; }
 
         private void SearchStudio()

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Vallevik.Component.PageControl;
+using Vallevik.Component;
 using Vallevik.Helper;
 using Vallevik.Model;
 using Vallevik.Model.Api_Entites;

@@ -244,7 +244,7 @@ namespace Vallevik.ViewModel
             else
             {
                 MenuList.Insert(1, new OrderStatusMenuModel { Name = "接单", TypeId = 6, IconUrl = "pack://application:,,,/Vallevik.Resources;component/Resources/Menu/order_accept.png"});
-                MenuList.Insert(4, new OrderStatusMenuModel { Name = "返修件", TypeId = 9, IconUrl = "pack://application:,,,/Vallevik.Resources;component/Resources/Menu/order_ repair.png"});
+                MenuList.Insert(4, new OrderStatusMenuModel { Name = "返修件", TypeId = 9, IconUrl = "pack://application:,,,/Vallevik.Resources;component/Resources/Menu/order_repair.png"});
             }
             ReFaDanMenuCommand = new RelayCommand<Order>(o =>
             {

@@ -26,8 +26,8 @@ namespace Vallevik.ViewModel
         private int panelIndex;
         public TransmissionViewModel()
         {
-            // The counts stay at 0 until the first collection change, because jobs already in the
-            // lists are not counted here.
+            // Jobs already in the lists (restored at login) are counted here, later ones as they
+            // come.
             this.TransmissionCount = 0;
 
             this.UploadOrderList = StorageManager.Current.UploadJobs;
@@ -35,6 +35,8 @@ namespace Vallevik.ViewModel
 
             this.DownloadOrderList.CollectionChanged += DownloadList_CollectionChanged;
             this.UploadOrderList.CollectionChanged += UploadList_CollectionChanged;
+            DownloadList_CollectionChanged(null, null);
+            UploadList_CollectionChanged(null, null);
 
             this.PanelIndex = 1;
             this.SetPanelIndexCommand = new RelayCommand<int>((i) =>

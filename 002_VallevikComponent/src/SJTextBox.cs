@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Vallevik.Component
+{
+    /// <summary>
+    /// The program's text box.
+    /// </summary>
+    public class SJTextBox : TextBox
+    {
+    }
+}
