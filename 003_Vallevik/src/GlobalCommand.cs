@@ -1,12 +1,14 @@
+using GalaSoft.MvvmLight.Messaging;
 using Vallevik.Model;
 using Vallevik.Services;
+using Vallevik.View;
 
 namespace Vallevik
 {
     /// <summary>
     /// Actions that several screens start.
     /// </summary>
-    public static partial class GlobalCommand
+    public static class GlobalCommand
     {
         /// <summary>
         /// Reloads the signed-in user's balance into CustomerInfo; safe on any thread.
@@ -26,6 +28,19 @@ namespace Vallevik
             {
                 customerInfo.Balance = response.Result.Balance;
             }
+        }
+
+        /// <summary>
+        /// The favourite studios; signed out, the login comes first.
+        /// </summary>
+        public static void OpenFavouriteWindow()
+        {
+            if (GlobalContext.Current.Customer == null)
+            {
+                Messenger.Default.Send(string.Empty, "openlogin");
+                return;
+            }
+            new FavouriteWindow().ShowDialog();
         }
     }
 }

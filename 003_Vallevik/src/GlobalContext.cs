@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Windows;
+using GalaSoft.MvvmLight.Messaging;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Vallevik.Model;
+using Vallevik.ViewModel;
 
 namespace Vallevik
 {
@@ -11,7 +14,7 @@ namespace Vallevik
     /// Settings from App.config and what the whole client shares: the signed-in user, the data
     /// loaded at start, the file filters and size limits.
     /// </summary>
-    public partial class GlobalContext
+    public class GlobalContext
     {
         public static GlobalContext Current { get; } = new GlobalContext();
 
@@ -78,6 +81,25 @@ namespace Vallevik
         {
             new CommonFileDialogFilter("图片", "jpg;jpeg;png")
         };
+
+        /// <summary>
+        /// The one ViewModelLocator, App.xaml's resource "Locator".
+        /// </summary>
+        public ViewModelLocator VM => (ViewModelLocator)Application.Current.Resources["Locator"];
+
+        /// <summary>
+        /// Signs out: the signed-in state is forgotten and MainWindow ("logout") goes back to the
+        /// signed-out home page with fresh view models.
+        /// </summary>
+        public static void Restart()
+        {
+            Current.Customer = null;
+            Current.CustomerInfo = null;
+            Current.QiniuInfo = null;
+            Current.UserConfig = null;
+            Current.BasicParam.UserToken = null;
+            Messenger.Default.Send(string.Empty, "logout");
+        }
 
         public string TempDiretory
         {

@@ -92,6 +92,18 @@ namespace VallevikServer
             };
         }
 
+        /// <summary>A bill's payment page: what is owed, and that it waits for the payment service.</summary>
+        string PayPage(string flowNumber)
+        {
+            lock (sync)
+            {
+                var bill = bills.FirstOrDefault(b => b.FlowNumber == flowNumber);
+                return bill == null ? "<html><body>账单不存在</body></html>"
+                    : string.Format("<html><head><meta charset=\"utf-8\"></head><body><h3>{0}</h3><p>账单号：{1}</p><p>金额：{2}元</p><p>状态：{3}</p><p>{4}</p></body></html>",
+                        bill.BusinessText, bill.FlowNumber, bill.Amount, bill.Paid ? "已支付" : "待支付", QrCodeOf(bill));
+            }
+        }
+
         void RegisterMoney()
         {
             On("photographer/GetBillList", c => Records(c, "movement"));

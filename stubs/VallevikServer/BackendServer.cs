@@ -3,7 +3,7 @@
 // answer the envelope {success, result, error{message}, unAuthorizedRequest}; names are matched
 // case-insensitively. State lives in memory; lookup lists come from data.json beside the program.
 // It also serves the local object store (CloudSdk.LocalObjectStore) for downloads (HEAD, GET and
-// "Range: bytes=a-"), the studio page and the user agreement page.
+// "Range: bytes=a-"), the studio page, a bill's payment page and the user agreement page.
 using CloudSdk;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -94,6 +94,10 @@ namespace VallevikServer
                 else if (path.Equals("/studio", StringComparison.OrdinalIgnoreCase))
                 {
                     WriteText(response, 200, "text/html", StudioPage(request.QueryString["guid"]));
+                }
+                else if (path.Equals("/pay", StringComparison.OrdinalIgnoreCase))
+                {
+                    WriteText(response, 200, "text/html", PayPage(request.QueryString["flowNumber"]));
                 }
                 else if (path.Equals("/agreement", StringComparison.OrdinalIgnoreCase))
                 {

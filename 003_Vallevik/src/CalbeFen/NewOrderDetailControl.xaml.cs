@@ -18,16 +18,6 @@ namespace Vallevik.CalbeFen
         {
             Current = this;
             InitializeComponent();
-            // Each message opens a modal preview that blocks until closed; the payload is ignored.
-            Messenger.Default.Register<object>(this, "openOtherImgPreview", p =>
-            {
-                new Vallevik.View.OtherImgPreviewWindow().ShowDialog();
-            });
-            Messenger.Default.Register<object>(this, "openPreview", p =>
-            {
-                new Vallevik.View.PreviewWindow().ShowDialog();
-            });
-
             this.Unloaded += NewOrderDetailControl_Unloaded;
         }
 

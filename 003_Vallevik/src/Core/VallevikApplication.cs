@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Vallevik.Model;
 using Vallevik.Services;
@@ -49,6 +50,13 @@ namespace Vallevik.Core
 
             GlobalContext.Current.SystemConfig = SystemConfigModel.Load();
             GlobalContext.Current.ServiceInfo = SystemConfigService.GetServiceInfo(GlobalContext.Current.BasicParam).Result ?? new ServiceInfo();
+
+            // Every button click counts for the click statistics ClickCollect posts.
+            EventManager.RegisterClassHandler(typeof(ButtonBase), ButtonBase.ClickEvent, new RoutedEventHandler((s, a) =>
+            {
+                var button = (ButtonBase)s;
+                Logger.ClickCollect.Collect(string.IsNullOrEmpty(button.Name) ? Convert.ToString(button.Content) : button.Name);
+            }));
 
             // Upload tokens are fetched through the cache on demand rather than at start.
             QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;

@@ -25,9 +25,9 @@ namespace Vallevik.View
                 SmsIndicatorTextBlock.Visibility = System.Windows.Visibility.Visible;
                 SmsIndicatorTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(0xFF, 0x91, 0xc3, 0xfe));
                 SmsIndicatorTextBlock.Text = p;
-                // Sending a code is what enables the next step; an error message leaves it
-                // disabled.
-                NextStepButton.IsEnabled = true;
+                // Only a code really sent enables the next step; the empty clear sent before
+                // the request does not.
+                NextStepButton.IsEnabled = !string.IsNullOrEmpty(p);
             });
 
             Messenger.Default.Register<string>(this, "smsCodeError", p =>

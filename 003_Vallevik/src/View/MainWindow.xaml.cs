@@ -69,9 +69,43 @@ namespace Vallevik.View
                 });
             });
 
+            // Signed out (GlobalContext.Restart): fresh view models and the signed-out home page.
             Messenger.Default.Register<string>(this, "logout", (string p) =>
             {
+                this.Dispatcher.Invoke((Action)delegate ()
+                {
+                    ViewModel.ViewModelLocator.Cleanup();
+                    DataContext = GlobalContext.Current.VM.Main;
+                    GlobalContext.Current.VM.Main.LoadCommand.Execute(null);
+                });
             });
+
+            Messenger.Default.Register<string>(this, "openlogin", (string p) =>
+            {
+                this.Dispatcher.Invoke((Action)delegate ()
+                {
+                    new LoginWindow { Owner = this }.ShowDialog();
+                });
+            });
+
+            // LoginViewModel shows the signed-in menus itself only for a 影楼.
+            Messenger.Default.Register<string>(this, "login-success", (string p) =>
+            {
+                if (GlobalContext.Current.Customer.UserType == Model.Enums.UserType.工作室)
+                {
+                    GlobalContext.Current.VM.Main.WhenUserLogin();
+                }
+            });
+
+            // Previews open from any window: the create-order and repair file lists, the studio photos.
+            Messenger.Default.Register<object>(this, "openPreview", p => this.Dispatcher.Invoke((Action)delegate ()
+            {
+                new PreviewWindow().ShowDialog();
+            }));
+            Messenger.Default.Register<object>(this, "openOtherImgPreview", p => this.Dispatcher.Invoke((Action)delegate ()
+            {
+                new OtherImgPreviewWindow().ShowDialog();
+            }));
 
             // Shows the recharge window modally; the sender waits until it closes.
             Messenger.Default.Register<string>(this, "openRechargePage", (string p) =>
@@ -247,8 +281,23 @@ namespace Vallevik.View
             }
         }
 
+        /// <summary>
+        /// Closing the window any way (the task bar too) hides it to the tray like the close
+        /// button; only the tray's "退出" ends the program.
+        /// </summary>
         private void BaseWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            e.Cancel = true;
+            btn_Close_Click(sender, null);
+        }
+
+        private void BaseWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((ViewModel.MainViewModel)DataContext).LoadCommand.Execute(null);
+            if (GlobalContext.Current.SystemConfig.AutoLogin && GlobalContext.Current.Customer == null)
+            {
+                Messenger.Default.Send(string.Empty, "openlogin");
+            }
         }
 
         private void Btn_login_Click(object sender, RoutedEventArgs e)

@@ -74,11 +74,9 @@ namespace Vallevik.View
                     {
                         if (response.Success)
                         {
-                            this.Close();
-
-                            // The message box is still given this window as its owner, even though
-                            // Close has already been called on it.
+                            // Shown while this window is still open, as its owner.
                             TJMessageBox.Show(this, "提示", "密码已修改");
+                            this.Close();
                         }
                         else
                         {

@@ -22,14 +22,14 @@ namespace Vallevik.View
         {
             Current = this;
             InitializeComponent();
-            // "smsCodeSent" shows the message in blue and enables ConfirmButton, so confirming
-            // only becomes possible after a code is sent.
+            // "smsCodeSent" shows the message in blue and enables ConfirmButton once a code is
+            // really sent (the view model first sends an empty one as a clear).
             Messenger.Default.Register<string>(this, "smsCodeSent", (p) =>
             {
                 SmsIndicatorTextBlock.Visibility = Visibility.Visible;
                 SmsIndicatorTextBlock.Foreground = new SolidColorBrush(Color.FromArgb(255, 145, 195, 254));
                 SmsIndicatorTextBlock.Text = p;
-                ConfirmButton.IsEnabled = true;
+                ConfirmButton.IsEnabled = !string.IsNullOrEmpty(p);
             });
 
             // On error the text turns red but ConfirmButton is left as it is.

@@ -21,9 +21,12 @@ namespace Vallevik.View
             this.Style = null;
         }
 
+        /// <summary>
+        /// The agreement is the backend's page, like the studio page of StudioDetailWindow.
+        /// </summary>
         private void BaseWindow_Loaded(object sender, RoutedEventArgs e)
         {
-
+            uaBrowser.Navigate(GlobalContext.ServerAddress + "/agreement");
         }
 
         private void btn_Close_Click(object sender, RoutedEventArgs e)

@@ -140,8 +140,18 @@ namespace Vallevik.ViewModel
 			if (!string.IsNullOrEmpty(GlobalContext.Current.SystemConfig.Password))
 			{
 				this.IsRememberPwd = true;
+				this.PasswordBox.Password = StringHelper.Decrypt(GlobalContext.Current.SystemConfig.Password);
+				this.IsAutoLogin = GlobalContext.Current.SystemConfig.AutoLogin;
+				// Only the first login window of a run signs in by itself, so a sign-out stays signed out.
+				if (this.IsAutoLogin && !autoLoginTried)
+				{
+					autoLoginTried = true;
+					Login();
+				}
 			}
 		}
+
+		private static bool autoLoginTried;
 		/// <summary>
 		/// Runs the login chain on a worker thread: sign in, then profile, then Qiniu info, then
 		/// save settings. The first failure shows its error, clears IsLoging and stops, so later
