@@ -69,6 +69,10 @@ namespace VallevikServer
         public string CompletedFileMessageKey;
         public bool HasComplaint;
         public JObject Complaint;
+        public int StatusBeforeComplaint;
+        public int Score;
+        public string Comment;
+        public string CommentAgain;
 
         public bool Unfinished => Status <= 3 || Status == 7;
     }
@@ -231,6 +235,12 @@ namespace VallevikServer
                 photoSubTotal = Math.Round(o.Total - o.DesignTotal, 2),
                 remark = (string)input["remark"],
                 paymentStatusId = o.PaymentStatus,
+                score = o.Score,
+                comment = o.Comment,
+                commentAgain = o.CommentAgain,
+                canCancelComplaint = viewer == 1 && o.Status == 7,
+                complaintReason = o.Complaint == null ? null : Find(Data["complaintReasons"], (long)o.Complaint["reasonId"])?["name"],
+                complaintHope = o.Complaint == null ? null : Find(Data["complaintHopes"], (long)o.Complaint["hopeId"])?["name"],
                 canSubmitRepairJob = viewer == 1 && o.SubStatus == 50 && o.Status >= 1 && o.Status <= 3,
                 canComplaint = viewer == 1 && !o.HasComplaint && (o.Status == 4 || o.SubStatus == 50),
                 hasComplaint = o.HasComplaint,
@@ -352,6 +362,11 @@ namespace VallevikServer
                     ["size"] = images.Sum(i => (long)i["size"]),
                     ["subFiles"] = new JArray(new JObject { ["title"] = message.Title, ["photos"] = new JArray(images.Select(i => JObject.FromObject(PhotoOf((long)i["photoId"])))) })
                 };
+                if (message.UserTypeId == 2)
+                {
+                    order.SubStatus = 50;
+                    order.CompletedFileMessageKey = message.Guid;
+                }
                 if (order.Status == 0) { order.Status = order.IsTry ? 2 : 1; }
                 if (order.SubStatus == 31) { order.SubStatus = 10; }
                 Note(order, message.Title + "上传完成");
@@ -368,6 +383,70 @@ namespace VallevikServer
                 package["isFullImage"] = true;
                 package["key"] = message.Guid;
                 return package;
+            });
+            On("order/AcceptOrder", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Studio || order.Status < 1 || order.Status > 3 || order.SubStatus != 10) { throw new ApiException("当前状态不能接单"); }
+                var source = order.Chat.LastOrDefault(m => m.UserTypeId == 1 && m.Folder != null);
+                var results = AddFileMessage(order, 2, order.Status == 3 ? "返修完成件" : "完成件");
+                order.SubStatus = 40;
+                Note(order, "工作室已接单");
+                var package = (JObject)source.Folder.DeepClone();
+                package["savePath"] = source.Data["savePath"];
+                package["isFullImage"] = true;
+                package["key"] = source.Guid;
+                return new { filePackage = package, message = ChatOf(order, results) };
+            });
+            On("order/RefuseOrder", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Studio || order.Status < 1 || order.Status > 2 || order.SubStatus != 10) { throw new ApiException("当前状态不能退单"); }
+                var reason = Find(Data["refuseReasons"], c.Long("ReasonId"));
+                if (reason == null) { throw new ApiException("请选择退单原因"); }
+                order.Status = 5;
+                Note(order, "工作室退单：" + reason["name"]);
+                return null;
+            });
+            On("order/CompleteOrder", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Photographer || order.SubStatus != 50 || order.Status < 1 || order.Status > 3) { throw new ApiException("当前状态不能完成订单"); }
+                order.Status = 4;
+                order.Completed = DateTime.Now;
+                if (order.PaymentStatus == 1)
+                {
+                    order.Studio.Balance += order.Total;
+                    NewBill(order.Studio, "movement", 5, "订单收入", 1, order.Total, true).Order = order;
+                }
+                Note(order, "订单已完成");
+                return null;
+            });
+            On("order/CommentOrder", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Photographer || order.Status != 4 || order.Score != 0) { throw new ApiException("当前状态不能评价"); }
+                if (c.Int("Score") < 1 || c.Int("Score") > 5) { throw new ApiException("请选择评分"); }
+                order.Score = c.Int("Score");
+                order.Comment = c.Str("Comment");
+                Note(order, "影楼已评价");
+                return null;
+            });
+            On("order/AppendComment", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Photographer || order.Score == 0 || order.CommentAgain != null) { throw new ApiException("当前状态不能追加评价"); }
+                order.CommentAgain = c.Str("Comment");
+                Note(order, "影楼追加评价");
+                return null;
+            });
+            On("order/CancelComplaint", c =>
+            {
+                var order = OrderOf(c);
+                if (c.User != order.Photographer || order.Status != 7) { throw new ApiException("当前没有可撤销的投诉"); }
+                order.Status = order.StatusBeforeComplaint;
+                Note(order, "影楼撤销投诉");
+                return null;
             });
             On("order/CreateOrder", c =>
             {
@@ -515,6 +594,7 @@ namespace VallevikServer
                 if (c.Dbl("hopeRefundAmount") > Math.Round(order.Total * (1 - (double)Data["serviceFeeRate"]), 2)) { throw new ApiException("退款金额超出上限"); }
                 order.Complaint = c.Body;
                 order.HasComplaint = true;
+                order.StatusBeforeComplaint = order.Status;
                 order.Status = 7;
                 Note(order, "影楼发起投诉");
                 return null;

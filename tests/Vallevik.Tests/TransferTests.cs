@@ -30,7 +30,7 @@ namespace Vallevik.Tests
             QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;
         }
 
-        static string NewFolder(params int[] sizes)
+        internal static string NewFolder(params int[] sizes)
         {
             var folder = Path.Combine(Path.GetTempPath(), "vallevik-order-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "精修"));
@@ -42,7 +42,7 @@ namespace Vallevik.Tests
             return folder;
         }
 
-        static bool Run(Job job)
+        internal static bool Run(Job job)
         {
             var ended = new ManualResetEventSlim();
             job.OnJobSuccess += j => ended.Set();
