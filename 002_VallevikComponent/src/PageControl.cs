@@ -26,10 +26,6 @@ namespace Vallevik.Component
         private readonly Button previous = new Button { Content = "上一页", Margin = new Thickness(4, 0, 4, 0) };
         private readonly Button next = new Button { Content = "下一页", Margin = new Thickness(4, 0, 4, 0) };
         private readonly TextBlock label = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-        private int pageIndex = 1;
-        private int pageSize = 10;
-        private int recordCount;
-
         public PageControl()
         {
             var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
@@ -48,28 +44,37 @@ namespace Vallevik.Component
             remove { RemoveHandler(OnPageIndexChangedEvent, value); }
         }
 
+        public static readonly DependencyProperty PageIndexProperty = DependencyProperty.Register("PageIndex", typeof(int), typeof(PageControl),
+            new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (s, e) => ((PageControl)s).Refresh()));
+
+        public static readonly DependencyProperty PageSizeProperty = DependencyProperty.Register("PageSize", typeof(int), typeof(PageControl),
+            new PropertyMetadata(10, (s, e) => ((PageControl)s).Refresh()));
+
+        public static readonly DependencyProperty RecordCountProperty = DependencyProperty.Register("RecordCount", typeof(int), typeof(PageControl),
+            new PropertyMetadata(0, (s, e) => ((PageControl)s).Refresh()));
+
         /// <summary>
         /// 1-based.
         /// </summary>
         public int PageIndex
         {
-            get { return pageIndex; }
-            set { pageIndex = value; Refresh(); }
+            get { return (int)GetValue(PageIndexProperty); }
+            set { SetValue(PageIndexProperty, value); }
         }
 
         public int PageSize
         {
-            get { return pageSize; }
-            set { pageSize = Math.Max(1, value); Refresh(); }
+            get { return (int)GetValue(PageSizeProperty); }
+            set { SetValue(PageSizeProperty, value); }
         }
 
         public int RecordCount
         {
-            get { return recordCount; }
-            set { recordCount = value; Refresh(); }
+            get { return (int)GetValue(RecordCountProperty); }
+            set { SetValue(RecordCountProperty, value); }
         }
 
-        public int PageCount => Math.Max(1, (RecordCount + PageSize - 1) / PageSize);
+        public int PageCount => Math.Max(1, (RecordCount + Math.Max(1, PageSize) - 1) / Math.Max(1, PageSize));
 
         private void GoTo(int index)
         {

@@ -413,6 +413,7 @@ namespace VallevikServer
                 var order = OrderOf(c);
                 if (c.User != order.Photographer || order.SubStatus != 50 || order.Status < 1 || order.Status > 3) { throw new ApiException("当前状态不能完成订单"); }
                 order.Status = 4;
+                order.SubStatus = 20;
                 order.Completed = DateTime.Now;
                 if (order.PaymentStatus == 1)
                 {
@@ -478,13 +479,20 @@ namespace VallevikServer
                     BackTime = DateTime.Now.AddHours((int)timeRequire["useHours"])
                 };
                 var reference = orders.FirstOrDefault(o => o.Guid == c.Str("referenceOrderGuid") && o.Photographer == photographer && o.Status == 5);
+                var message = AddFileMessage(order, 1, "原片");
+                order.SourceFileMessageKey = message.Guid;
                 if (reference != null)
                 {
+                    // A returned order dispatched again keeps its uploaded originals.
+                    var source = reference.Chat.First(m => m.Guid == reference.SourceFileMessageKey);
+                    message.Data = (JObject)source.Data.DeepClone();
+                    message.Folder = (JObject)source.Folder?.DeepClone();
+                    message.StatusId = 1;
+                    order.Status = isTry ? 2 : 1;
+                    order.SubStatus = 10;
                     reference.Status = 8;
                     Note(reference, "已重新派单");
                 }
-                var message = AddFileMessage(order, 1, "原片");
-                order.SourceFileMessageKey = message.Guid;
                 order.Bill = NewBill(photographer, "order", 2, "订单付费", 2, order.Total, false);
                 order.Bill.Order = order;
                 Note(order, "创建订单");

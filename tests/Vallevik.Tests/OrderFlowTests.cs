@@ -133,6 +133,9 @@ namespace Vallevik.Tests
             var again = new CreateOrder { name = "退回重派", timeRequireId = 1, studioId = studioId, price = 10, quantity = 1, photoTypeId = 1, referenceOrderGuid = created.OrderGuid };
             Assert.True(OrderService.CreateOrder(again, photographer).Success);
             Assert.Null(Only(5, photographer, "退回"));
+            var redispatched = Only(6, studio, "退回重派");
+            Assert.Equal(OrderStatus.服务中, redispatched.OrderStatus);
+            Assert.Equal(1, redispatched.PhotoCount);
             Assert.Equal(OrderStatus.撤回, OrderService.SerachOrder(null, "退回", "", "", 0, 10, photographer).Result.Items.Single(o => o.Guid == created.OrderGuid).OrderStatus);
         }
     }

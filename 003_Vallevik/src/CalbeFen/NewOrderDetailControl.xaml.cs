@@ -19,6 +19,19 @@ namespace Vallevik.CalbeFen
             Current = this;
             InitializeComponent();
             this.Unloaded += NewOrderDetailControl_Unloaded;
+            // The stage tabs follow the order shown.
+            var vm = (ViewModel.NewOrderDetailViewModel)DataContext;
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "CurrentOrder" && vm.CurrentOrder != null)
+                {
+                    Dispatcher.BeginInvoke(new System.Action(() =>
+                    {
+                        orderStep.CreateStep(vm.CurrentOrder.OrderStatus, vm.CurrentOrder.OrderSubStatus, vm.CurrentOrder.OrderInfo.IsTry, true, new System.Collections.Generic.List<string>());
+                        ScrollChatToEnd();
+                    }));
+                }
+            };
         }
 
         void NewOrderDetailControl_Unloaded(object sender, RoutedEventArgs e)

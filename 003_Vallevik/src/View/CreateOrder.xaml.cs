@@ -17,7 +17,7 @@ namespace Vallevik.View
         private readonly CreateOrderViewModel vm;
 
         /// <summary>
-        /// An order to a studio chosen on its page (studioId 0: chosen in step 3).
+        /// An order to the studio of the studio page, for its product's photo type and price.
         /// </summary>
         public CreateOrder(long studioId, string studioName, int photoTypeId, double price, bool isTry) : this()
         {
@@ -28,11 +28,20 @@ namespace Vallevik.View
             vm.IsTry = isTry;
         }
 
+        /// <summary>
+        /// A new order (派单), or the returned order CreateOrderVM.SetRefuseOrder was given; the
+        /// studio is chosen in step 3.
+        /// </summary>
         public CreateOrder()
         {
             Current = this;
             InitializeComponent();
             vm = (CreateOrderViewModel)DataContext;
+            vm.StudioId = 0;
+            vm.StudioName = string.Empty;
+            vm.DefaultPhotoTypeId = null;
+            vm.DefaultPrice = null;
+            vm.IsTry = false;
             step1.Owner = this;
             step1.CanPreview = true;
             step1.MaxFileSize = GlobalContext.MaxImageSize;

@@ -36,6 +36,15 @@ namespace Vallevik.View
             });
 
 
+            // A new order (派单), or a returned one dispatched again (ReFaDanMenuCommand).
+            Messenger.Default.Register<string>(this, "createOrder", p => Dispatcher.BeginInvoke((Action)(() =>
+            {
+                new CreateOrder { Owner = MainWindow.Current }.ShowDialog();
+                GlobalContext.Current.VM.OrderVM.RefreshOrderList();
+            })));
+
+            Loaded += (s, e) => GlobalContext.Current.VM.OrderVM.LoadCommand.Execute(null);
+
             Messenger.Default.Register<Object>(this, "closeRefuseOrderPanel", (Object s) =>
             {
                 popup_RefuseOrder.IsOpen = false;
@@ -60,6 +69,12 @@ namespace Vallevik.View
         void OrderManager_Unloaded(object sender, RoutedEventArgs e)
         {
             Messenger.Default.Unregister(this);
+            GlobalContext.Current.VM.OrderVM.UnLoadCommand.Execute(null);
+        }
+
+        private void pageControl_OnPageIndexChanged(object sender, RoutedEventArgs e)
+        {
+            GlobalContext.Current.VM.OrderVM.OnPageIndexChangedCommand.Execute(null);
         }
 
        

@@ -48,6 +48,7 @@ namespace Vallevik.ViewModel
                 if (value != null)
                 {
                     OnMenuChanged();
+                    Task.Factory.StartNew(clearSelectedMenuOrderCount);
                 }
             }
         }
@@ -265,12 +266,14 @@ namespace Vallevik.ViewModel
                             var order = response.Result;
                             o.OrderInfo = order;
                             GlobalContext.Current.VM.CreateOrderVM.SetRefuseOrder(o);
+                            Messenger.Default.Send<object>(null, "closeRefuseOrderPanel");
                             Messenger.Default.Send(string.Empty, "createOrder");
                         });
             }, false);
             // On an unauthorized message the count timer is stopped so it no longer polls the
             // service.
-            Messenger.Default.Register<string>("unauthorized", msg =>
+            FaDanMenuCommand = new RelayCommand(() => Messenger.Default.Send(string.Empty, "createOrder"), false);
+            Messenger.Default.Register<string>(this, "unauthorized", msg =>
             {
                 if (orderCountTimer != null)
                 {
@@ -295,6 +298,17 @@ namespace Vallevik.ViewModel
             // The first count refresh runs one second after load, then every 30 seconds, on a
             // thread-pool thread.
             orderCountTimer = new Timer(refreshOrderCount, null, 1000, 30000);
+        }
+
+        /// <summary>
+        /// Leaving the page stops its count timer; the next Load starts a new one.
+        /// </summary>
+        protected override void UnLoad()
+        {
+            if (orderCountTimer != null)
+            {
+                orderCountTimer.Dispose();
+            }
         }
 
         protected override void Clear()
