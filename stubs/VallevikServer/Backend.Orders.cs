@@ -19,6 +19,7 @@ namespace VallevikServer
         public long Size;
         public string Name;
         public string Url;
+        public DateTime Created = DateTime.Now;
     }
 
     public class Message
@@ -143,7 +144,8 @@ namespace VallevikServer
             }
             else
             {
-                if (inService && o.SubStatus == 10) { buttons.AddRange(new[] { Button(o, 3, "确认预约"), Button(o, 2, "退单") }); }
+                if (inService && o.SubStatus == 10) { buttons.Add(Button(o, 3, "确认预约")); }
+                if (inService && o.SubStatus == 10 && o.Status != 3) { buttons.Add(Button(o, 2, "退单")); }
                 if (inService && o.SubStatus == 40) { buttons.Add(Button(o, 4, "后期处理完成")); }
             }
             return buttons;
@@ -310,6 +312,7 @@ namespace VallevikServer
                     ["name"] = i["name"],
                     ["size"] = i["size"],
                     ["url"] = PhotoUrl((long)i["photoId"]),
+                    ["creationTimeString"] = photos[(long)i["photoId"]].Created.ToString("yyyy-MM-dd HH:mm:ss"),
                     ["thumbnailUrl"] = PhotoUrl((long)i["photoId"])
                 }))
             };
@@ -354,14 +357,11 @@ namespace VallevikServer
                 if (images.Any(i => !photos.ContainsKey((long)i["photoId"]))) { throw new ApiException("有文件未上传完成"); }
                 message.Folder = PackageOf(folder);
                 message.StatusId = 1;
-                message.Data = new JObject
-                {
-                    ["packageId"] = message.Guid,
-                    ["savePath"] = Path.Combine(order.Number, message.Title),
-                    ["fileCount"] = images.Count,
-                    ["size"] = images.Sum(i => (long)i["size"]),
-                    ["subFiles"] = new JArray(new JObject { ["title"] = message.Title, ["photos"] = new JArray(images.Select(i => JObject.FromObject(PhotoOf((long)i["photoId"])))) })
-                };
+                message.Data["packageId"] = message.Guid;
+                message.Data["savePath"] = Path.Combine(order.Number, message.Title);
+                message.Data["fileCount"] = images.Count;
+                message.Data["size"] = images.Sum(i => (long)i["size"]);
+                message.Data["subFiles"] = new JArray(new JObject { ["title"] = message.Title, ["photos"] = new JArray(images.Select(i => JObject.FromObject(PhotoOf((long)i["photoId"])))) });
                 if (message.UserTypeId == 2)
                 {
                     order.SubStatus = 50;
@@ -581,6 +581,7 @@ namespace VallevikServer
                 }
                 message.Remark = c.Str("Description");
                 message.Data["content"] = c.Str("Description");
+                message.Data["repairItems"] = c["RepairItems"] ?? new JArray();
                 message.Data["examplePhotos"] = new JArray((c["ExamplePhotoIds"] as JArray ?? new JArray()).Select(id => JObject.FromObject(PhotoOf((long)id) ?? new object())));
                 Note(order, "申请返修");
                 return ChatOf(order, message);

@@ -138,5 +138,94 @@ namespace Vallevik.Tests
             Assert.Equal(1, redispatched.PhotoCount);
             Assert.Equal(OrderStatus.撤回, OrderService.SerachOrder(null, "退回", "", "", 0, 10, photographer).Result.Items.Single(o => o.Guid == created.OrderGuid).OrderStatus);
         }
+
+        /// <summary>An order whose results the studio has sent back (sub-status 50).</summary>
+        OrderCreateResult ReturnedOrder(string name)
+        {
+            var created = UploadedOrder(name, TransferTests.NewFolder(1500));
+            var accepted = OrderService.AcceptOrder(created.OrderGuid, studio).Result;
+            RunAs(studio, new Job(new VallevikFolder(TransferTests.NewFolder(2500)), name, created.OrderGuid, accepted.Message.Guid, accepted.Message.Title, StorageType.Upload));
+            return created;
+        }
+
+        [Fact]
+        public void RepairRequestCarriesItsMarksAndUploadsItsFiles()
+        {
+            var created = ReturnedOrder("返修");
+            var detail = OrderService.GetOrderDetail(created.OrderGuid, photographer).Result;
+            var package = FileService.GetFilePackage(created.OrderGuid, detail.CompletedFileMessageKey, photographer).Result;
+            var folder = Converter.FileModelConverter.ConvertFolderDtoToLocalEntity(true, package, null, FileBusinessType.完成件, GlobalContext.Current.UserConfig.OrderFileRootPath, package.savePath);
+            var files = new ViewModel.FileListViewModel();
+            files.Init(folder.ChildList, "完成件");
+            var marked = folder.ChildList.OfType<Model.FileModel.FileTask>().First();
+            marked.ImageTage = new Model.FileModel.ImageTag();
+            Assert.Equal(RepairStatus.返修中, marked.RepairStatus);
+
+            var stored = CloudSdk.LocalObjectStore.ObjectPath(VallevikServer.BackendServer.Bucket, "CKP-repair.jpg");
+            File.WriteAllBytes(stored, new byte[5]);
+            var example = FileService.CreatePhoto(new CreatePhoto { key = "CKP-repair.jpg", size = 5, Name = "ref.jpg" }, photographer).Result;
+            var request = OrderService.PostRepair(created.OrderGuid, "脸再瘦一点", new[] { example }.ToList(), true, photographer, files.GetRepairItems());
+            Assert.True(request.Success, request.Error?.Message);
+            Assert.Equal(OrderStatus.返修中, Only(null, photographer, "返修").OrderStatus);
+
+            RunAs(photographer, new Job(new VallevikFolder(TransferTests.NewFolder(800)), "返修", created.OrderGuid, request.Result.Guid, request.Result.Title, StorageType.Upload));
+            Assert.Equal(new[] { 3 }, Only(9, studio, "返修").ButtonVisibility.Select(b => b.Id));
+            var message = OrderService.GetOrderDetail(created.OrderGuid, studio).Result.Chat.Single(m => m.Guid == request.Result.Guid);
+            var data = Newtonsoft.Json.Linq.JObject.Parse(message.Data);
+            Assert.Equal(marked.PhotoId, (long)data["repairItems"][0]["originalImageId"]);
+            Assert.Equal(1, (int)data["fileCount"]);
+            Assert.Equal("脸再瘦一点", message.Remark);
+        }
+
+        [Fact]
+        public void ComplaintIsRecordedShownAndWithdrawn()
+        {
+            var created = ReturnedOrder("投诉");
+            var choices = OrderService.GetComplaintBaseDataList(created.OrderGuid, photographer).Result;
+            Assert.Contains(choices.Reasons, r => r.Id == 7);
+            Assert.Equal(36, choices.MaxRefoundMoney);
+            var complaint = new ComplaintInfo { orderId = created.OrderGuid, reasonId = 7, hopeId = 20, hopeRefundAmount = 40, additionReason = "迟到" };
+            Assert.Equal("退款金额超出上限", PhotoGrapherService.SubmitComplaint(complaint, photographer).Error.Message);
+            complaint.hopeRefundAmount = 30;
+            Assert.True(PhotoGrapherService.SubmitComplaint(complaint, photographer).Success);
+
+            var detail = OrderService.GetOrderDetail(created.OrderGuid, photographer).Result;
+            Assert.True(detail.HasComplaint);
+            Assert.True(detail.CanCancelComplaint);
+            Assert.Equal("其它", detail.ComplaintReason);
+            Assert.Equal("退款", detail.ComplaintHope);
+            Assert.Equal(OrderStatus.投诉中, Only(null, photographer, "投诉").OrderStatus);
+            Assert.True(OrderService.CancelComplaint(created.OrderGuid, photographer).Success);
+            Assert.NotNull(Only(8, photographer, "投诉"));
+        }
+
+        [Fact]
+        public void CommentThenAppendedCommentShowInTheDetail()
+        {
+            var created = ReturnedOrder("评价");
+            Assert.True(OrderService.CompleteOrder(created.OrderGuid, photographer).Success);
+            Assert.False(OrderService.AppendComment(created.OrderGuid, "追评", photographer).Success);
+            Assert.True(OrderService.CommentOrder(created.OrderGuid, 4, "不错", photographer).Success);
+            Assert.True(OrderService.AppendComment(created.OrderGuid, "追评", photographer).Success);
+            var detail = OrderService.GetOrderDetail(created.OrderGuid, studio).Result;
+            Assert.Equal(4, detail.Score);
+            Assert.Equal("不错", detail.Comment);
+            Assert.Equal("追评", detail.CommentAgain);
+        }
+
+        [Fact]
+        public void OrderPayQrCodeIsAnUnpaidBill()
+        {
+            var created = BackendTests.NewOrder(photographer, studioId, "支付").Result;
+            var qrCode = OrderService.GetOrderPayQrCode(created.OrderGuid, photographer).Result;
+            Assert.Equal(created.QrCode, qrCode);
+            var flowNumber = qrCode.Substring(qrCode.LastIndexOf('/') + 1);
+            Assert.Contains("待支付", new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(fixture.Server.Address + "/pay?flowNumber=" + flowNumber));
+            Assert.Equal(0, OrderService.GetOrderDetail(created.OrderGuid, photographer).Result.PaymentStatusId);
+
+            fixture.Server.MarkPaid(flowNumber);
+            Assert.Equal(1, OrderService.GetOrderDetail(created.OrderGuid, photographer).Result.PaymentStatusId);
+            Assert.False(OrderService.GetOrderPayQrCode(created.OrderGuid, photographer).Success);
+        }
     }
 }

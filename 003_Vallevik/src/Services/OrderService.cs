@@ -77,16 +77,18 @@ namespace Vallevik.Services
         }
 
         /// <summary>
-        /// Asks for a repair; hasFiles says whether files to redo will be uploaded to the message.
+        /// Asks for a repair; hasFiles says whether files to redo will be uploaded to the message,
+        /// repairItems are the marks drawn on returned photos.
         /// </summary>
-        public static ApiResponse<OrderChatMessage> PostRepair(string guid, string description, List<long> examplePhotoIds, bool hasFiles, BasicParam basicParam)
+        public static ApiResponse<OrderChatMessage> PostRepair(string guid, string description, List<long> examplePhotoIds, bool hasFiles, BasicParam basicParam, IList<BackRepairItemInput> repairItems = null)
         {
             return HttpService.GetResponse<OrderChatMessage>(Path + "PostRepair", new
             {
                 Guid = guid,
                 Description = description,
                 ExamplePhotoIds = examplePhotoIds,
-                HasFiles = hasFiles
+                HasFiles = hasFiles,
+                RepairItems = repairItems ?? new List<BackRepairItemInput>()
             }, basicParam);
         }
 

@@ -79,10 +79,10 @@ namespace Vallevik.View
             {
                 // The last flag tells the server whether files will follow, so it must match the
                 // upload started below.
-                var res = OrderService.PostRepair(orderGuid, VM.RepairDescription, VM.ExamplePhotoList.Select(p => p.Id).ToList(),repairFiles.Count > 0, GlobalContext.Current.BasicParam);
+                var res = OrderService.PostRepair(orderGuid, VM.RepairDescription, VM.ExamplePhotoList.Select(p => p.Id).ToList(),repairFiles.Count > 0, GlobalContext.Current.BasicParam, GlobalContext.Current.VM.FileListVM.GetRepairItems());
                 // This runs on a worker thread; UI work below is marshalled through the
                 // dispatcher.
-                GlobalContext.Current.VM.OrderVM.IsExecuting = false;
+                VM.IsExecuting = false;
                 if (res.Success)
                 {
                     Result = res.Result;

@@ -2,6 +2,8 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Vallevik.Model.Api_Entites;
 using Vallevik.Model.FileModel;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
@@ -95,8 +97,41 @@ namespace Vallevik.ViewModel
                     }
                 }));
         }
+        /// <summary>
+        /// Previews the photos of the level shown, from the one chosen; marks may be drawn on them
+        /// for a repair.
+        /// </summary>
         private void OpenPreview(FileTask fileTask)
         {
+            var files = FileList.OfType<FileTask>().ToList();
+            GlobalContext.Current.VM.Preview.SetFileList(fileTask, files, true);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<object>(null, "openPreview");
+        }
+
+        /// <summary>
+        /// The photos of the whole tree that carry marks, as a repair request sends them.
+        /// </summary>
+        public List<BackRepairItemInput> GetRepairItems()
+        {
+            var items = new List<BackRepairItemInput>();
+            var folders = new Stack<IEnumerable<BaseTaskInfo>>();
+            folders.Push(TopSourceList);
+            while (folders.Count > 0)
+            {
+                foreach (var item in folders.Pop())
+                {
+                    var file = item as FileTask;
+                    if (file == null)
+                    {
+                        folders.Push(((FolderTask)item).ChildList);
+                    }
+                    else if (file.ImageTage != null)
+                    {
+                        items.Add(new BackRepairItemInput { originalImageId = file.PhotoId, mark = Newtonsoft.Json.JsonConvert.SerializeObject(file.ImageTage) });
+                    }
+                }
+            }
+            return items;
         }
         protected override void Load()
         {

@@ -29,6 +29,7 @@ namespace Vallevik.ViewModel
         {
             CloseCommand = new RelayCommand(() => GlobalContext.Current.VM.OrderVM.CloseDetailAndRefresh());
             DownloadMessageCommand = new RelayCommand<OrderChatMessage>(m => DownloadFile(CurrentOrder, m));
+            OpenMessageCommand = new RelayCommand<OrderChatMessage>(OpenMessage);
             AppendCommentCommand = new RelayCommand(AppendComment);
             ComplaintCommand = new RelayCommand(Complain);
             CancelComplaintCommand = new RelayCommand(CancelComplaint);
@@ -37,6 +38,7 @@ namespace Vallevik.ViewModel
 
         public ICommand CloseCommand { get; set; }
         public ICommand DownloadMessageCommand { get; set; }
+        public ICommand OpenMessageCommand { get; set; }
         public ICommand AppendCommentCommand { get; set; }
         public ICommand ComplaintCommand { get; set; }
         public ICommand CancelComplaintCommand { get; set; }
@@ -280,6 +282,23 @@ namespace Vallevik.ViewModel
             {
                 Run(() => OrderService.CancelComplaint(CurrentOrder.Guid, GlobalContext.Current.BasicParam), true);
             }
+        }
+
+        /// <summary>
+        /// A file message's photos in the file list, where they are previewed and marked for a repair.
+        /// </summary>
+        private void OpenMessage(OrderChatMessage message)
+        {
+            var package = FileService.GetFilePackage(CurrentOrder.Guid, message.Guid, GlobalContext.Current.BasicParam);
+            if (!package.Success)
+            {
+                Tell(package.Error.Message);
+                return;
+            }
+            var folder = Converter.FileModelConverter.ConvertFolderDtoToLocalEntity(true, package.Result, null, FileBusinessType.完成件,
+                GlobalContext.Current.UserConfig.OrderFileRootPath, package.Result.savePath);
+            GlobalContext.Current.VM.FileListVM.Init(folder.ChildList, message.Title);
+            new FileListWindow { Owner = MainWindow.Current }.ShowDialog();
         }
     }
 }
