@@ -32,6 +32,8 @@ namespace Vallevik.View
             });
 
             Unloaded += UserCenter_Unloaded;
+            // Products are a 工作室's page only.
+            btn_product.Visibility = GlobalContext.Current.CustomerInfo.UserType == Model.Enums.UserType.工作室 ? Visibility.Visible : Visibility.Collapsed;
 
             #region 关于页面更新提示圆点初始化
             // The dot shows whenever the service's version string differs from this build's full

@@ -534,8 +534,8 @@ namespace Vallevik.ViewModel
                 IdCardBUploadProcess = string.Empty;
                 BtnIdCardBVisibility = false;
             }
-            // Every slot, including both ID card sides, is created with file type Logo.
-            StorageFileInfo file = new StorageFileInfo(Core.Storage.StorageFileType.Logo)
+            // Both ID card sides are IdCard files; the logo slot is the Logo file.
+            StorageFileInfo file = new StorageFileInfo(tag == 1 ? Core.Storage.StorageFileType.Logo : Core.Storage.StorageFileType.IdCard)
             {
                 LocalPath = filePath,
                 TaskType = CloudTasks.QiniuUploader

@@ -31,7 +31,7 @@ namespace Vallevik.ViewModel
             set
             {
                 depositTypeId = value;
-                RaisePropertyChanged("DepositType");
+                RaisePropertyChanged("DepositTypeId");
             }
         }
         public DepositStatusType DepositStatus { get; set; }
@@ -105,10 +105,10 @@ namespace Vallevik.ViewModel
         public bool HasUnfinishedOrder
         {
             get { return hasUnfinishedOrder; }
-            private set
+            set
             {
                 hasUnfinishedOrder = value;
-                RaisePropertyChanged("hasUnfinishedOrder");
+                RaisePropertyChanged("HasUnfinishedOrder");
             }
         }
         private string smsCode;

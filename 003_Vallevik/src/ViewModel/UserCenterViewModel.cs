@@ -4,6 +4,8 @@ using GalaSoft.MvvmLight.Command;
 using static Vallevik.Model.Enums;
 using Vallevik.View;
 
+using Vallevik.Services;
+
 namespace Vallevik.ViewModel
 {
     /// <summary>
@@ -76,8 +78,19 @@ namespace Vallevik.ViewModel
         }
         #endregion
 
+        /// <summary>
+        /// After a money change (the deposit refund): the profile and the funds page load again.
+        /// </summary>
         public void RefreshPage(int pageIndex)
         {
+            var response = GlobalContext.Current.CustomerInfo.UserType == UserType.影楼
+                ? PhotoGrapherService.GetPhotoGrapherInfo(GlobalContext.Current.BasicParam)
+                : PhotoStudioService.GetPhotoStudioInfo(GlobalContext.Current.BasicParam);
+            if (response.Success)
+            {
+                GlobalContext.Current.CustomerInfo = response.Result;
+            }
+            GlobalContext.Current.VM.UserFundsPageVM.LoadCommand.Execute(null);
         }
 
         private void changePageIndex(int page)

@@ -9,11 +9,12 @@ namespace Vallevik.View.UserPages
     public partial class StudioProductPage : Page
     {
         /// <summary>
-        /// Holds only the empty product grid.
+        /// The 工作室's products, loaded each time the page shows.
         /// </summary>
         public StudioProductPage()
         {
             InitializeComponent();
+            Loaded += (s, e) => GlobalContext.Current.VM.StudioProductVM.LoadCommand.Execute(null);
         }
     }
 }
