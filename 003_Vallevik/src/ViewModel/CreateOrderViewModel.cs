@@ -850,11 +850,11 @@ namespace Vallevik.ViewModel
                 }
                 App.Current.Dispatcher.BeginInvoke(new Action(() => {
                     TJMessageBox.Show(View.CreateOrder.Current, "提示", "订单取消成功");
+                    // State is reset and the view is closed on the UI thread, which owns the
+                    // bound lists.
+                    Clear();
+                    Messenger.Default.Send(string.Empty, "closeCreateOrder");
                 }), null);
-                // State is reset and the view is closed from the worker thread, right after the
-                // success message is queued.
-                Clear();
-                Messenger.Default.Send(string.Empty, "closeCreateOrder");
             });
         }
 
@@ -969,8 +969,8 @@ namespace Vallevik.ViewModel
                 photo.ThumbnailUrl = photo.TempUrl;
                 return;
             }
-            //移除
-            DeleteCKP((PhotoDto)sender.Data);
+            //移除 (on the UI thread, which owns the bound photo lists)
+            App.Current.Dispatcher.BeginInvoke(new Action(() => DeleteCKP((PhotoDto)sender.Data)));
         }
 
         private void DeleteCKP(PhotoDto p)
@@ -1098,6 +1098,11 @@ namespace Vallevik.ViewModel
             }
 
             var selectTime = TimeRequireList.FirstOrDefault(t => t.IsSelected);
+            // The summary is confirmed before the order is sent.
+            if (new CreateOrderComfirmWindow((decimal)BudgetPrice, StudioName, selectTime?.Name, PhotoCount) { Owner = View.CreateOrder.Current }.ShowDialog() != true)
+            {
+                return;
+            }
             var orderModel = new Vallevik.Model.Api_Entites.CreateOrder
             {
                 name = this.OrderName,
