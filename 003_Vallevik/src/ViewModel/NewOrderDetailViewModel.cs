@@ -30,10 +30,11 @@ namespace Vallevik.ViewModel
             CloseCommand = new RelayCommand(() => GlobalContext.Current.VM.OrderVM.CloseDetailAndRefresh());
             DownloadMessageCommand = new RelayCommand<OrderChatMessage>(m => DownloadFile(CurrentOrder, m));
             OpenMessageCommand = new RelayCommand<OrderChatMessage>(OpenMessage);
-            AppendCommentCommand = new RelayCommand(AppendComment);
-            ComplaintCommand = new RelayCommand(Complain);
-            CancelComplaintCommand = new RelayCommand(CancelComplaint);
-            PayCommand = new RelayCommand(() => new PayWindow(CurrentOrder.Guid, CurrentOrder.OrderTotal) { Owner = MainWindow.Current }.ShowDialog());
+            AppendCommentCommand = new RelayCommand(AppendComment, () => Info != null && Info.Score > 0 && string.IsNullOrEmpty(Info.CommentAgain));
+            ComplaintCommand = new RelayCommand(Complain, () => Info != null && Info.CanComplaint && !Info.HasComplaint);
+            CancelComplaintCommand = new RelayCommand(CancelComplaint, () => Info != null && Info.CanCancelComplaint);
+            PayCommand = new RelayCommand(() => new PayWindow(CurrentOrder.Guid, CurrentOrder.OrderTotal) { Owner = MainWindow.Current }.ShowDialog(),
+                () => Info != null && Info.PaymentStatusId == 0 && GlobalContext.Current.Customer.UserType == UserType.影楼);
         }
 
         public ICommand CloseCommand { get; set; }
@@ -63,8 +64,17 @@ namespace Vallevik.ViewModel
                     }
                 }
                 RaisePropertyChanged("CurrentOrder");
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    foreach (var command in new[] { AppendCommentCommand, ComplaintCommand, CancelComplaintCommand, PayCommand })
+                    {
+                        ((RelayCommand)command).RaiseCanExecuteChanged();
+                    }
+                }));
             }
         }
+
+        private OrderInfo Info => CurrentOrder?.OrderInfo;
 
         public bool IsExecuting
         {
