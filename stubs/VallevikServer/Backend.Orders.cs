@@ -318,6 +318,16 @@ namespace VallevikServer
             };
         }
 
+        /// <summary>A file message's folder as the client downloads it, under its save path.</summary>
+        static JObject FilePackageOf(Message message)
+        {
+            var package = (JObject)message.Folder.DeepClone();
+            package["savePath"] = message.Data["savePath"];
+            package["isFullImage"] = true;
+            package["key"] = message.Guid;
+            return package;
+        }
+
         static IEnumerable<JToken> ImagesOf(JObject folder) =>
             (folder["images"] as JArray ?? new JArray()).Concat((folder["folders"] as JArray ?? new JArray()).SelectMany(f => ImagesOf((JObject)f)));
 
@@ -378,11 +388,7 @@ namespace VallevikServer
                 var order = OrderOf(c, "OrderGuid");
                 var message = order.Chat.FirstOrDefault(m => m.Guid == c.Str("MessageGuid") && m.Folder != null);
                 if (message == null) { throw new ApiException("文件不存在"); }
-                var package = (JObject)message.Folder.DeepClone();
-                package["savePath"] = message.Data["savePath"];
-                package["isFullImage"] = true;
-                package["key"] = message.Guid;
-                return package;
+                return FilePackageOf(message);
             });
             On("order/AcceptOrder", c =>
             {
@@ -392,11 +398,7 @@ namespace VallevikServer
                 var results = AddFileMessage(order, 2, order.Status == 3 ? "返修完成件" : "完成件");
                 order.SubStatus = 40;
                 Note(order, "工作室已接单");
-                var package = (JObject)source.Folder.DeepClone();
-                package["savePath"] = source.Data["savePath"];
-                package["isFullImage"] = true;
-                package["key"] = source.Guid;
-                return new { filePackage = package, message = ChatOf(order, results) };
+                return new { filePackage = FilePackageOf(source), message = ChatOf(order, results) };
             });
             On("order/RefuseOrder", c =>
             {
