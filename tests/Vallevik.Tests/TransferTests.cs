@@ -152,5 +152,30 @@ namespace Vallevik.Tests
             GlobalContext.Current.BasicParam.UserToken = null;
             Assert.Throws<InvalidOperationException>(() => QiniuTokenCache.GetUploadToken());
         }
+
+        [Fact]
+        public void PreviewTaskDownloadsItsUrlToItsFullPath()
+        {
+            var source = ServerFixture.NewFile(70000, 3);
+            var upload = StorageFactory.CreateTask(CloudTasks.QiniuUploader);
+            upload.File = new StorageFileInfo(StorageFileType.Order) { LocalPath = source, TaskType = CloudTasks.QiniuUploader };
+            var uploaded = new ManualResetEventSlim();
+            upload.OnCompleted += (s, ok, e) => uploaded.Set();
+            upload.Start();
+            Assert.True(uploaded.Wait(30000));
+            var url = "http://" + GlobalContext.Current.QiniuInfo.Domain + "/" + upload.File.Key;
+
+            // As FolderViewer builds a preview task: only Url and FullPath (temp folder, hashed name).
+            var preview = new Model.FileModel.FileTask
+            {
+                Name = "1.jpg",
+                Url = url,
+                FullPath = Path.Combine(GlobalContext.Current.TempDiretory, Helper.StringHelper.HashQiniuUrl(url)) + ".jpg"
+            };
+            preview.InitCloud(Cloud.CloudConstcs.QINIU_CODE, null, GlobalContext.Current.QiniuInfo.Domain, Cloud.Enums.LoadEnum.LoadDwConfig);
+            Assert.True(preview.Download());
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(preview.FullPath));
+            Assert.Equal(TaskStatus.下载完成, preview.TaskStatus);
+        }
     }
 }

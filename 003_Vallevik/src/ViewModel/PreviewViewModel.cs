@@ -2,16 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Threading.Tasks;
+using Cloud;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Vallevik.Model.FileModel;
-using Vallevik.Storage;
 
 namespace Vallevik.ViewModel
 {
     /// <summary>
-    /// PreviewWindow: order photos one at a time, each downloaded to its FullPath when absent,
+    /// PreviewWindow: order photos one at a time, each downloaded (FileTask, through the cloud
+    /// library) to its FullPath when absent,
     /// with the marks a user draws on it for a repair (tool, colour and thickness go to the
     /// window as messages).
     /// </summary>
@@ -91,19 +93,27 @@ namespace Vallevik.ViewModel
                     Show(value);
                     return;
                 }
-                var task = StorageFactory.CreateTask(CloudTasks.Downloader);
-                task.File = new StorageFileInfo(Core.Storage.StorageFileType.Order) { Name = value.Name, Url = value.Url, LocalPath = value.FullPath, TaskType = CloudTasks.Downloader };
-                task.OnProcessChanged += (sender, received, total, added) => DownloadProgress = total > 0 ? Math.Round(received * 100.0 / total, 0) : 0;
-                task.OnCompleted += (sender, successfully, error) =>
-                {
-                    DownloadProgress = 0;
-                    if (successfully && currentFile == value)
-                    {
-                        Show(value);
-                    }
-                };
-                task.Start();
+                Download(value);
             }
+        }
+
+        /// <summary>
+        /// Fetches a photo from the cloud storage to its FullPath, then shows it if it is still
+        /// the current one.
+        /// </summary>
+        private void Download(FileTask file)
+        {
+            file.InitCloud(CloudConstcs.QINIU_CODE, null, GlobalContext.Current.QiniuInfo?.Domain, Cloud.Enums.LoadEnum.LoadDwConfig);
+            file.OnDownloadProcess = (percent, size) => DownloadProgress = percent;
+            file.OnDownloadComplated = task =>
+            {
+                DownloadProgress = 0;
+                if (task.TaskStatus == Model.Enums.TaskStatus.下载完成 && currentFile == task)
+                {
+                    Show(task);
+                }
+            };
+            Task.Factory.StartNew(() => file.Download());
         }
 
         private void Show(FileTask file)

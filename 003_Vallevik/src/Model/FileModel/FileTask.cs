@@ -496,9 +496,8 @@ namespace Vallevik.Model.FileModel
             {
                 if (string.IsNullOrEmpty(saveFolderPath))
                 {
-                    // The folder is taken from FullPath up to the last backslash. For example,
-                    // "D:\\o\\a\\1.jpg" gives "D:\\o\\a".
-                    saveFolderPath = FullPath.Substring(0, FullPath.LastIndexOf("\\"));
+                    // The folder FullPath is in.
+                    saveFolderPath = Path.GetDirectoryName(FullPath);
                 }
 
                 if (!Directory.Exists(saveFolderPath))
@@ -521,8 +520,14 @@ namespace Vallevik.Model.FileModel
             long offset = cloudBase.GetDownloadResumeOffset(FullPath);
             speedMonitor.StartMonitor(offset,FileSize);
 
-            // The expected size is passed only for full images, and 0 is passed otherwise.
-            return cloudBase.Download(CloudFileName, saveFolderPath, Name,IsFullImage?FileSize:0L);
+            // A task that knows only its Url (a preview) takes the cloud name from it.
+            if (string.IsNullOrEmpty(CloudFileName))
+            {
+                FormatDownloadFileName();
+            }
+            // Saved under FullPath's name, where the file is looked for. The expected size is
+            // passed only for full images, and 0 is passed otherwise.
+            return cloudBase.Download(CloudFileName, saveFolderPath, Path.GetFileName(FullPath), IsFullImage?FileSize:0L);
         }
 
         /// <summary>
