@@ -18,8 +18,7 @@ namespace Vallevik.Tests
         public AccountTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
-            GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
+            fixture.UseAsClient();
         }
 
         [Fact]

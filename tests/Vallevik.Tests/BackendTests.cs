@@ -20,7 +20,7 @@ namespace Vallevik.Tests
         public BackendTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
+            fixture.UseAsClient();
         }
 
         public static string NewPhone() => "139" + System.Threading.Interlocked.Increment(ref phones).ToString("D8");

@@ -26,9 +26,7 @@ namespace Vallevik.Tests
         public OrderFlowTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
-            GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
-            QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;
+            fixture.UseAsClient();
             var phone = BackendTests.NewPhone();
             photographer = BackendTests.Register(fixture, UserType.影楼, phone);
             studio = BackendTests.Register(fixture, UserType.工作室, BackendTests.NewPhone());

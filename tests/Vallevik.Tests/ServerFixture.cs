@@ -25,6 +25,18 @@ namespace Vallevik.Tests
             Server.Start();
         }
 
+        /// <summary>
+        /// Points the client at this server, with fresh settings and no cached upload token, its
+        /// uploaders taking their token as the application wires them.
+        /// </summary>
+        public void UseAsClient()
+        {
+            GlobalContext.ServerAddress = Server.Address;
+            GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
+            GlobalContext.Current.QiniuInfo = null;
+            Vallevik.Storage.Qiniu.QiniuTokenProvider.TokenAccessor = Vallevik.Storage.Qiniu.QiniuTokenCache.GetUploadToken;
+        }
+
         public static string NewFile(int size, int seed = 1)
         {
             var data = new byte[size];

@@ -26,10 +26,7 @@ namespace Vallevik.Tests
         public StudioTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
-            GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
-            GlobalContext.Current.QiniuInfo = null;
-            QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;
+            fixture.UseAsClient();
         }
 
         /// <summary>Uploads one photo as the single-photo screens do and answers its id.</summary>

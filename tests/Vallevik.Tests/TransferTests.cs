@@ -22,12 +22,9 @@ namespace Vallevik.Tests
         public TransferTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
-            GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
+            fixture.UseAsClient();
             GlobalContext.Current.BasicParam.UserToken = BackendTests.Register(fixture, UserType.影楼, phone).UserToken;
-            GlobalContext.Current.QiniuInfo = null;
             GlobalContext.Current.UserConfig = ConfigModel.Load(phone);
-            QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;
         }
 
         internal static string NewFolder(params int[] sizes)

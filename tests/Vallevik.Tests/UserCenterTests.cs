@@ -27,9 +27,7 @@ namespace Vallevik.Tests
         public UserCenterTests(ServerFixture fixture)
         {
             this.fixture = fixture;
-            GlobalContext.ServerAddress = fixture.Server.Address;
-            GlobalContext.Current.QiniuInfo = null;
-            QiniuTokenProvider.TokenAccessor = QiniuTokenCache.GetUploadToken;
+            fixture.UseAsClient();
             studio = BackendTests.Register(fixture, UserType.工作室, studioPhone);
             GlobalContext.Current.BasicParam.UserToken = studio.UserToken;
         }
