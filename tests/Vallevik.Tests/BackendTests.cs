@@ -176,28 +176,6 @@ namespace Vallevik.Tests
         }
 
         [Fact]
-        public void AnUploadedOrderCanBeCancelledBeforeItIsAccepted()
-        {
-            var photographer = Register(fixture, UserType.影楼, NewPhone());
-            var studio = Studio("取消工作室", 1, 10);
-            var created = NewOrder(photographer, IdOf(studio), "取消的订单").Result;
-            Assert.Equal("当前状态不能取消订单", OrderService.CancelOrder(created.OrderGuid, photographer).Error.Message);
-
-            var stored = CloudSdk.LocalObjectStore.ObjectPath(VallevikServer.BackendServer.Bucket, "Order-cancel-1");
-            Directory.CreateDirectory(Path.GetDirectoryName(stored));
-            File.WriteAllBytes(stored, new byte[10]);
-            var photoId = FileService.CreatePhoto(new CreatePhoto { key = "Order-cancel-1", size = 10, Name = "1.jpg" }, photographer).Result;
-            var folder = new OrderFolderInput { name = "原片", Size = 10 };
-            folder.images.Add(new OrderImageInput { photoId = photoId, size = 10, name = "1.jpg" });
-            Assert.True(FileService.UploadComplete(new UploadCompleteInput { MessageGuid = created.Message.Guid, OrderGuid = created.OrderGuid, folder = folder }, photographer).Success);
-            Assert.Single(OrderService.SerachOrder(6, "", "", "", 0, 10, studio).Result.Items);
-
-            Assert.True(OrderService.CancelOrder(created.OrderGuid, photographer).Success);
-            Assert.Equal("取消", OrderService.SerachOrder(null, "取消的", "", "", 0, 10, photographer).Result.Items.Single().StatusText);
-            Assert.Empty(OrderService.SerachOrder(6, "", "", "", 0, 10, studio).Result.Items);
-        }
-
-        [Fact]
         public void RechargeBillStaysUnpaidUntilThePaymentServiceSaysSo()
         {
             var photographer = Register(fixture, UserType.影楼, NewPhone());

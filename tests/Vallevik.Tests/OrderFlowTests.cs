@@ -99,6 +99,7 @@ namespace Vallevik.Tests
 
             var uploading = BackendTests.NewOrder(photographer, studioId, "取消上传").Result;
             Assert.Equal(new[] { 1 }, Only(0, photographer, "取消上传").ButtonVisibility.Select(b => b.Id));
+            Assert.Equal("当前状态不能取消订单", OrderService.CancelOrder(uploading.OrderGuid, photographer).Error.Message);
             Assert.True(OrderService.CancelUpload(uploading.Message.Guid, uploading.OrderGuid, photographer).Success);
             Assert.Null(Only(0, photographer, "取消上传"));
             Assert.False(OrderService.CancelUpload(uploading.Message.Guid, uploading.OrderGuid, photographer).Success);
