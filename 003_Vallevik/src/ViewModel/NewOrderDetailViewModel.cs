@@ -29,6 +29,10 @@ namespace Vallevik.ViewModel
         {
             CloseCommand = new RelayCommand(() => GlobalContext.Current.VM.OrderVM.CloseDetailAndRefresh());
             DownloadMessageCommand = new RelayCommand<OrderChatMessage>(m => DownloadFile(CurrentOrder, m));
+            // A 影楼 downloads the returned results, a 工作室 the files it was last sent.
+            DownloadStepCommand = new RelayCommand(() => DownloadFile(CurrentOrder, GlobalContext.Current.Customer.UserType == UserType.影楼
+                ? Info.Chat.LastOrDefault(m => m.Guid == Info.CompletedFileMessageKey)
+                : Info.Chat.LastOrDefault(m => m.MessageType == MessageType.文件消息 && m.UserType == UserType.影楼 && m.StatusId != 6)));
             OpenMessageCommand = new RelayCommand<OrderChatMessage>(OpenMessage);
             AppendCommentCommand = new RelayCommand(AppendComment, () => Info != null && Info.Score > 0 && string.IsNullOrEmpty(Info.CommentAgain));
             ComplaintCommand = new RelayCommand(Complain, () => Info != null && Info.CanComplaint && !Info.HasComplaint);
@@ -39,6 +43,7 @@ namespace Vallevik.ViewModel
 
         public ICommand CloseCommand { get; set; }
         public ICommand DownloadMessageCommand { get; set; }
+        public ICommand DownloadStepCommand { get; set; }
         public ICommand OpenMessageCommand { get; set; }
         public ICommand AppendCommentCommand { get; set; }
         public ICommand ComplaintCommand { get; set; }
