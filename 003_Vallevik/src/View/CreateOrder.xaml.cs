@@ -80,7 +80,6 @@ namespace Vallevik.View
                 step1.Visibility = vm.StepIndex == 1 ? Visibility.Visible : Visibility.Collapsed;
                 step2.Visibility = vm.StepIndex == 2 ? Visibility.Visible : Visibility.Collapsed;
                 step3.Visibility = vm.StepIndex == 3 ? Visibility.Visible : Visibility.Collapsed;
-                btn_last.Visibility = vm.StepIndex > 1 ? Visibility.Visible : Visibility.Collapsed;
                 btn_next.Visibility = vm.StepIndex < 3 ? Visibility.Visible : Visibility.Collapsed;
                 btn_create.Visibility = vm.StepIndex == 3 ? Visibility.Visible : Visibility.Collapsed;
                 btn_cancelOrder.Visibility = vm.IsRefuseOrder ? Visibility.Visible : Visibility.Collapsed;
