@@ -84,7 +84,7 @@ namespace VallevikServer
         };
 
         /// <summary>Studios with an on-sale product of the photo type (0 = any), by name, then paged.</summary>
-        object StudioPage(IEnumerable<User> studios, Call c, Func<Product, double> order)
+        object StudioList(IEnumerable<User> studios, Call c, Func<Product, double> order)
         {
             var found = studios
                 .Where(s => string.IsNullOrEmpty(c.Str("Name")) || s.Name.Contains(c.Str("Name")))
@@ -163,9 +163,9 @@ namespace VallevikServer
                 };
             }, true);
             On("order/GetRecommendationStudio", c =>
-                StudioPage(users.Where(u => u.TypeId == 2), c, p => Math.Abs((double)p.Price - c.Dbl("Price"))));
+                StudioList(users.Where(u => u.TypeId == 2), c, p => Math.Abs((double)p.Price - c.Dbl("Price"))));
             On("photographer/GetFavoriteStudio", c =>
-                StudioPage(users.Where(u => As(c, 1).Favourites.Contains(u.Id)), c, p => (double)p.Price));
+                StudioList(users.Where(u => As(c, 1).Favourites.Contains(u.Id)), c, p => (double)p.Price));
             On("photographer/CollectStudio", c => { As(c, 1).Favourites.Add(Studio(c.Long("StudioId")).Id); return null; });
             On("photographer/UnCollectStudio", c =>
             {

@@ -176,11 +176,12 @@ namespace Vallevik.Storage
                 string error = null;
                 var task = StorageFactory.CreateTask(file.TaskType);
                 task.File = file;
+                long jobBytes = TotalBytes;
                 task.OnProcessChanged += (sender, bytes, total, newBytes) =>
                 {
                     long now = done + bytes;
-                    Progress = Math.Round(now * 100.0 / Math.Max(TotalBytes, 1), 2);
-                    OnJobProcessChanged?.Invoke(this, now, TotalBytes);
+                    Progress = Math.Round(now * 100.0 / Math.Max(jobBytes, 1), 2);
+                    OnJobProcessChanged?.Invoke(this, now, jobBytes);
                     if (watch.ElapsedMilliseconds >= 1000)
                     {
                         OnJobSpeedChanged?.Invoke(this, (now - lastBytes) * 1000 / watch.ElapsedMilliseconds);
