@@ -28,6 +28,9 @@ namespace Vallevik.Tests
             var bill = PhotoGrapherService.Recharge(88, BackendTests.Register(fixture, UserType.影楼, phone, "pw123456")).Result;
             fixture.Server.MarkPaid(bill.FlowNumber);
             var context = GlobalContext.Current;
+            context.ServiceInfo = SystemConfigService.GetServiceInfo(context.BasicParam).Result;
+            Assert.Equal("欢迎使用星河修图", context.ServiceInfo.Welcome);
+            Assert.Equal("专业修图，准时回件", context.ServiceInfo.Slogan);
             context.SystemConfig = SystemConfigModel.Load();
 
             var login = LoginService.Login(phone, "pw123456", context.BasicParam);

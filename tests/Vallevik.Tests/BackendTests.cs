@@ -93,16 +93,35 @@ namespace Vallevik.Tests
             var phone = NewPhone();
             Register(fixture, UserType.影楼, phone);
             var anonymous = new BasicParam();
-            Assert.True(SystemConfigService.SendFindPwdSmsCode(phone, anonymous).Result);
-            var sms = fixture.Server.SmsCode(phone);
-            Assert.True(SystemConfigService.VerifyFindPwdSmsCode(phone, sms, anonymous).Result);
-            Assert.True(SystemConfigService.UpdateFindPwd(phone, sms, "found1", anonymous).Result);
+            GlobalContext.Current.BasicParam.UserToken = null;
+            // ForgetPwdPage: Cleanup when made, Load when shown; the password boxes fill Pwd and ConfirmPwd.
+            var find = new ViewModel.ForgetPwdViewModel();
+            find.Cleanup();
+            find.LoadCommand.Execute(null);
+            find.PhoneNumber = phone;
+            find.SendSmsCommand.Execute(null);
+            find.SmsCode = fixture.Server.SmsCode(phone);
+            find.NextStepCommand.Execute(null);
+            Assert.Equal(2, find.StepIndex);
+            find.Pwd = "found1";
+            find.ConfirmPwd = "found1";
+            Assert.False(find.DiffPwd);
+            Assert.True(SystemConfigService.UpdateFindPwd(find.PhoneNumber, find.SmsCode, find.Pwd, anonymous).Result);
             Assert.False(LoginService.Login(phone, "secret1", anonymous).Success);
             var token = new BasicParam { UserToken = "Bearer " + LoginService.Login(phone, "found1", anonymous).Result.Token };
 
-            Assert.True(SystemConfigService.SendUpdatePwdSmsCode(token).Result);
-            Assert.False(SystemConfigService.UpdatePwd("bad", "bysms1", token).Success);
-            Assert.True(SystemConfigService.UpdatePwd(fixture.Server.SmsCode(phone), "bysms1", token).Result);
+            // UpdatePwdPage, likewise.
+            GlobalContext.Current.BasicParam.UserToken = token.UserToken;
+            var change = new ViewModel.UpdatePwdViewModel();
+            change.LoadCommand.Execute(null);
+            change.SendSmsCommand.Execute(null);
+            Assert.True(change.ConfirmEnabled);
+            change.SmsCode = fixture.Server.SmsCode(phone);
+            change.Pwd = "bysms1";
+            change.ConfirmPwd = "bysms1";
+            Assert.False(change.DiffPwd);
+            Assert.False(SystemConfigService.UpdatePwd("bad", change.Pwd, token).Success);
+            Assert.True(SystemConfigService.UpdatePwd(change.SmsCode, change.Pwd, token).Result);
             Assert.True(SystemConfigService.ModifyPassword("bysms1", "byold1", token).Success);
             Assert.True(LoginService.Login(phone, "byold1", anonymous).Success);
         }

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Linq;
 using VallevikServer;
 using Xunit;
 
@@ -44,6 +47,24 @@ namespace Vallevik.Tests
             var path = Path.Combine(Path.GetTempPath(), "vallevik-src-" + Guid.NewGuid().ToString("N"));
             File.WriteAllBytes(path, data);
             return path;
+        }
+
+        /// <summary>
+        /// What each element of a window's XAML bound to the command hands it, as WPF reads the
+        /// markup: an attribute's CommandParameter is a string, a &lt;sys:Int32&gt; element an Int32.
+        /// </summary>
+        public static List<object> CommandParameters(string xaml, string command)
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Vallevik.sln")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return XDocument.Load(Path.Combine(dir, "003_Vallevik", "src", "View", xaml)).Descendants()
+                .Where(e => (string)e.Attribute("Command") == "{Binding " + command + "}")
+                .Select(e => (object)(string)e.Attribute("CommandParameter")
+                    ?? int.Parse(e.Elements().Single(p => p.Name.LocalName.EndsWith(".CommandParameter")).Elements().Single(v => v.Name.LocalName == "Int32").Value))
+                .ToList();
         }
 
         public void Dispose()

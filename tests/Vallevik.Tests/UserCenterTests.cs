@@ -50,6 +50,21 @@ namespace Vallevik.Tests
         }
 
         [Fact]
+        public void EachNavigationButtonOpensItsPage()
+        {
+            GlobalContext.Current.CustomerInfo = PhotoStudioService.GetPhotoStudioInfo(studio).Result;
+            var center = new ViewModel.UserCenterViewModel();
+            Assert.EndsWith("/StudioProductPage.xaml", center.PageUrl);
+            var pages = new List<string>();
+            foreach (var parameter in ServerFixture.CommandParameters("UserCenter.xaml", "ChangePageCommand"))
+            {
+                center.ChangePageCommand.Execute(parameter);
+                pages.Add(center.PageUrl.Substring(center.PageUrl.LastIndexOf('/') + 1));
+            }
+            Assert.Equal(new[] { "StudioProductPage.xaml", "UserFundsPage.xaml", "UserInfoPage.xaml", "SystemSettingPage.xaml", "AboutPage.xaml" }, pages);
+        }
+
+        [Fact]
         public void WithdrawalWithItsCodeLowersTheBalanceAndIsListed()
         {
             EarnFromAnOrder();

@@ -16,6 +16,8 @@ namespace Vallevik.View
         public DepositPage()
         {
             InitializeComponent();
+            // The payment page's WebBrowser is not drawn in a window with AllowsTransparency.
+            AllowsTransparency = false;
             vm = (DepositViewModel)DataContext;
             Messenger.Default.Register<Tuple<double, double>>(this, "changeWindowSize", size => Dispatcher.BeginInvoke(new Action(() =>
             {

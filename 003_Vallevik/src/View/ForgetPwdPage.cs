@@ -44,6 +44,7 @@ namespace Vallevik.View
             // Resets the shared view model so a reopened window starts empty rather than showing a
             // previous attempt's values.
             GlobalContext.Current.VM.ForgetPwdVM.Cleanup();
+            Loaded += (s, e) => GlobalContext.Current.VM.ForgetPwdVM.LoadCommand.Execute(null);
             // Registrations above hold this window as recipient; Unloaded removes them all so a
             // closed window stops reacting to later messages.
             this.Unloaded += ForgetPwdPage_Unloaded;

@@ -45,6 +45,7 @@ namespace Vallevik.View
                 SmsCodeButton.Wait();
             });
 
+            Loaded += (s, e) => GlobalContext.Current.VM.UpdatePwdVM.LoadCommand.Execute(null);
             Unloaded += UpdatePwdPage_Unloaded;
         }
 

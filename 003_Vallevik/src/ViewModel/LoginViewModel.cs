@@ -136,6 +136,8 @@ namespace Vallevik.ViewModel
 		protected override void Load()
 		{
 			this.Message = string.Empty;
+			this.Welcome = GlobalContext.Current.ServiceInfo.Welcome;
+			this.Slogan = GlobalContext.Current.ServiceInfo.Slogan;
 			this.UserName = GlobalContext.Current.SystemConfig.DefaultUserName;
 			if (!string.IsNullOrEmpty(GlobalContext.Current.SystemConfig.Password))
 			{

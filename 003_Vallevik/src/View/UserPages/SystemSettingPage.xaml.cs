@@ -17,6 +17,7 @@ namespace Vallevik.View.UserPages
 
         private void workDir_Changed(object sender, RoutedEventArgs e)
         {
+            GlobalContext.Current.VM.SystemSettingPageVM.SetWorkDirCommand.Execute(null);
             txtWorkDir.Text = GlobalContext.Current.UserConfig.OrderFileRootPath;
         }
 
