@@ -477,7 +477,7 @@ namespace VallevikServer
                     Price = c.Dbl("price"),
                     Quantity = c.Int("quantity"),
                     DesignTotal = Math.Round(design, 2),
-                    Total = Math.Round(c.Dbl("price") * c.Int("quantity") * multiplier + design, 2),
+                    Total = Math.Round((c.Dbl("price") * c.Int("quantity") + design) * multiplier, 2),
                     BackTime = DateTime.Now.AddHours((int)timeRequire["useHours"])
                 };
                 var reference = orders.FirstOrDefault(o => o.Guid == c.Str("referenceOrderGuid") && o.Photographer == photographer && o.Status == 5);

@@ -69,6 +69,19 @@ namespace Vallevik.Tests
         }
 
         [Fact]
+        public void StepThreeButtonsSwitchTheStudioPanel()
+        {
+            var dialog = new ViewModel.CreateOrderViewModel();
+            var panels = new List<int>();
+            foreach (var parameter in ServerFixture.CommandParameters("CreateOrder.xaml", "SelectStudioIndexCommand"))
+            {
+                dialog.SelectStudioIndexCommand.Execute(parameter);
+                panels.Add(dialog.StudioPanelIndex);
+            }
+            Assert.Equal(new[] { 1, 2 }, panels);
+        }
+
+        [Fact]
         public void OptionListsOfTheCreateOrderDialogLoad()
         {
             var anonymous = new BasicParam();
@@ -101,7 +114,19 @@ namespace Vallevik.Tests
             order.photoRequire.Add(new PhotoRequireInput { catalogId = 1, photoRequireId = 2, examplePhotos = new List<PhotoRequireExampleInput> { new PhotoRequireExampleInput { photoId = reference } } });
             order.designRequire.Add(new DesignRequireInput { requireId = 2, price = 20, quantity = 1, fields = new List<DesignRequireFieldInput> { new DesignRequireFieldInput { fieldId = 1, value = "10寸" } } });
             var created = OrderService.CreateOrder(order, me).Result;
-            Assert.Equal(100m, created.OrderTotal);
+            Assert.Equal(120m, created.OrderTotal);
+            // The bill is the budget the dialog showed for the same choices.
+            var dialog = new ViewModel.CreateOrderViewModel();
+            var design = SystemConfigService.GetDesignRequire(me).Result.First(d => d.Id == 2);
+            design.Price = 20;
+            design.Quantity = 1;
+            dialog.DesignRequireInfoList.Add(design);
+            var time = SystemConfigService.GetTimeRequire(me).Result.First(t => t.Id == 3);
+            time.isSelected = true;
+            dialog.TimeRequireList.Add(time);
+            dialog.PhotoSinglePrice = 20;
+            dialog.PhotoCount = 2;
+            Assert.Equal((double)created.OrderTotal, dialog.BudgetPrice);
             Assert.True(TransferTests.Run(new Job(new VallevikFolder(TransferTests.NewFolder(1000, 2000)), order.name, created.OrderGuid, created.Message.Guid, created.Message.Title, StorageType.Upload)));
 
             var listed = OrderService.SerachOrder(null, "有要求", "", "", 0, 10, me).Result.Items.Single();

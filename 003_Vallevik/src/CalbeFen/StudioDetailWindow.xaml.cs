@@ -49,6 +49,8 @@ namespace Vallevik.CalbeFen
             StudioName = studioName;
             PhotoTypeId = photoTypeId;
             InitializeComponent();
+            // The studio page's WebBrowser is not drawn in a window with AllowsTransparency.
+            this.AllowsTransparency = false;
         }
         #endregion
 
