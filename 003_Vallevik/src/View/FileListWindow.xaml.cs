@@ -14,7 +14,6 @@ namespace Vallevik.View
             InitializeComponent();
             var vm = (FileListViewModel)DataContext;
             Loaded += (s, e) => vm.LoadCommand.Execute(null);
-            Closed += (s, e) => vm.UnLoadCommand.Execute(null);
         }
 
         private void item_Click(object sender, RoutedEventArgs e)

@@ -45,10 +45,11 @@ namespace Vallevik.View
 
             Loaded += (s, e) => GlobalContext.Current.VM.OrderVM.LoadCommand.Execute(null);
 
-            Messenger.Default.Register<Object>(this, "closeRefuseOrderPanel", (Object s) =>
+            // Sent from ReFaDanMenuCommand's worker thread.
+            Messenger.Default.Register<Object>(this, "closeRefuseOrderPanel", (Object s) => Dispatcher.BeginInvoke((Action)(() =>
             {
                 popup_RefuseOrder.IsOpen = false;
-            });
+            })));
 
             // s buttons are sized for s + 1 slots, each 80 wide plus 10 spacing, one gap more than
             // slots; s = 2 gives 3*80 + 4*10 = 280.

@@ -312,6 +312,8 @@ namespace Vallevik.ViewModel
             }
             var folder = Converter.FileModelConverter.ConvertFolderDtoToLocalEntity(true, package.Result, null, FileBusinessType.完成件,
                 GlobalContext.Current.UserConfig.OrderFileRootPath, package.Result.savePath);
+            // The last list's marks stay until here, so a repair sent after closing it carries them.
+            GlobalContext.Current.VM.FileListVM.UnLoadCommand.Execute(null);
             GlobalContext.Current.VM.FileListVM.Init(folder.ChildList, message.Title);
             new FileListWindow { Owner = MainWindow.Current }.ShowDialog();
         }
