@@ -158,9 +158,9 @@ namespace Vallevik.Tests
 
         public static ApiResponse<OrderCreateResult> NewOrder(BasicParam photographer, long studioId, string name)
         {
-            var order = new CreateOrder { name = name, timeRequireId = 2, studioId = studioId, price = 10, quantity = 2, photoTypeId = 1, remark = "肤色自然" };
+            var order = new CreateOrder { name = name, timeRequireId = 1, studioId = studioId, price = 10, quantity = 2, photoTypeId = 1, remark = "肤色自然" };
             order.processRequire.Add(new ProcessRequireInput { processRequireId = 1 });
-            order.designRequire.Add(new DesignRequireInput { requireId = 1, price = 5, quantity = 2, fields = new List<DesignRequireFieldInput>() });
+            order.designRequire.Add(new DesignRequireInput { requireId = 1, price = 5, quantity = 4, fields = new List<DesignRequireFieldInput>() });
             return OrderService.CreateOrder(order, photographer);
         }
 
