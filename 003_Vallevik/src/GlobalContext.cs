@@ -93,6 +93,7 @@ namespace Vallevik
         /// </summary>
         public static void Restart()
         {
+            Storage.StorageManager.Current.Clear();
             Current.Customer = null;
             Current.CustomerInfo = null;
             Current.QiniuInfo = null;

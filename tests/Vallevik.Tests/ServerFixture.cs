@@ -29,8 +29,8 @@ namespace Vallevik.Tests
         }
 
         /// <summary>
-        /// Points the client at this server, with fresh settings and no cached upload token, its
-        /// uploaders taking their token as the application wires them.
+        /// Points the client at this server, with fresh settings, no cached upload token and no
+        /// transfer jobs, its uploaders taking their token as the application wires them.
         /// </summary>
         public void UseAsClient()
         {
@@ -38,6 +38,8 @@ namespace Vallevik.Tests
             GlobalContext.ConfigRootPath = Path.Combine(Path.GetTempPath(), "vallevik-config-" + Guid.NewGuid().ToString("N"));
             GlobalContext.Current.QiniuInfo = null;
             Vallevik.Storage.Qiniu.QiniuTokenProvider.TokenAccessor = Vallevik.Storage.Qiniu.QiniuTokenCache.GetUploadToken;
+            Vallevik.Storage.StorageManager.UiDispatcher = () => null;
+            Vallevik.Storage.StorageManager.Current.Clear();
         }
 
         public static string NewFile(int size, int seed = 1)

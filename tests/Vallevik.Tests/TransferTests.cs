@@ -136,6 +136,81 @@ namespace Vallevik.Tests
             Assert.True(first > 4 * 1024 * 1024);
         }
 
+        /// <summary>The part of the login chain the transfers need: the user, the token, the settings, the saved jobs.</summary>
+        static void SignIn(string phone, string token)
+        {
+            GlobalContext.Current.Customer = new Customer { PhoneNumber = phone };
+            GlobalContext.Current.BasicParam.UserToken = token;
+            GlobalContext.Current.UserConfig = ConfigModel.Load(phone);
+            StorageManager.Current.Initialize();
+        }
+
+        [Fact]
+        public void JobSavedWhileRunningComesBackForItsUserOnlyAndFinishesWhenRetried()
+        {
+            var order = NewOrder();
+            var token = GlobalContext.Current.BasicParam.UserToken;
+            SignIn(phone, token);
+            var job = new Job(new VallevikFolder(NewFolder(1000, 10 * 1024 * 1024)), "传输订单", order.OrderGuid, order.Message.Guid, order.Message.Title, StorageType.Upload);
+            var secondFile = new ManualResetEventSlim();
+            job.OnJobProcessChanged += (sender, done, total) => { if (done > 1000) secondFile.Set(); };
+            StorageManager.Current.RunJob(job);
+            Assert.True(secondFile.Wait(30000));
+            GlobalContext.Restart();
+            Assert.Empty(StorageManager.Current.UploadJobs);
+
+            var other = BackendTests.NewPhone();
+            SignIn(other, BackendTests.Register(fixture, UserType.影楼, other).UserToken);
+            Assert.Empty(StorageManager.Current.Jobs);
+            GlobalContext.Restart();
+
+            SignIn(phone, token);
+            var restored = Assert.Single(StorageManager.Current.UploadJobs);
+            var ended = new ManualResetEventSlim();
+            restored.OnJobSuccess += j => ended.Set();
+            new ViewModel.TransmissionViewModel().TryUpCommand.Execute(restored);
+            Assert.True(ended.Wait(60000), restored.ErrorMessage);
+            Assert.Empty(StorageManager.Current.UploadJobs);
+            var message = OrderService.GetOrderDetail(order.OrderGuid, GlobalContext.Current.BasicParam).Result.Chat.Single(m => m.Guid == order.Message.Guid);
+            message.Convert();
+            Assert.Equal(2, ((OrderFileMessage)message.DataObject).FileCount);
+        }
+
+        [Fact]
+        public void CancelledUploadLeavesTheListAndTheSavedJobs()
+        {
+            var order = NewOrder();
+            var token = GlobalContext.Current.BasicParam.UserToken;
+            SignIn(phone, token);
+            var job = new Job(new VallevikFolder(NewFolder(10 * 1024 * 1024)), "传输订单", order.OrderGuid, order.Message.Guid, order.Message.Title, StorageType.Upload);
+            var started = new ManualResetEventSlim();
+            job.OnJobProcessChanged += (sender, done, total) => started.Set();
+            StorageManager.Current.RunJob(job);
+            Assert.True(started.Wait(30000));
+            // As TransmissionViewModel.CancelUp, once the backend has dropped the upload.
+            Assert.True(OrderService.CancelUpload(job.MessageGuid, job.OrderGuid, GlobalContext.Current.BasicParam).Success);
+            job.Cancel();
+            StorageManager.Current.Remove(job);
+            Assert.Empty(StorageManager.Current.UploadJobs);
+
+            GlobalContext.Restart();
+            SignIn(phone, token);
+            Assert.Empty(StorageManager.Current.UploadJobs);
+        }
+
+        [Fact]
+        public void TransferListTabsSwitchThePanel()
+        {
+            var transfers = new ViewModel.TransmissionViewModel();
+            var panels = new System.Collections.Generic.List<int>();
+            foreach (var parameter in ServerFixture.CommandParameters("TransmissionWindow.xaml", "SetPanelIndexCommand"))
+            {
+                transfers.SetPanelIndexCommand.Execute(parameter);
+                panels.Add(transfers.PanelIndex);
+            }
+            Assert.Equal(new[] { 1, 2 }, panels);
+        }
+
         [Fact]
         public void TokenCacheFetchesOnceAndReusesTheToken()
         {

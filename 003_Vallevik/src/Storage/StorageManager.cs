@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
+using System.Windows.Threading;
 using Newtonsoft.Json;
 
 namespace Vallevik.Storage
@@ -17,6 +18,11 @@ namespace Vallevik.Storage
     public class StorageManager
     {
         public static StorageManager Current { get; } = new StorageManager();
+
+        /// <summary>
+        /// The UI thread's dispatcher; none (changes made at once) where no WPF application runs.
+        /// </summary>
+        public static Func<Dispatcher> UiDispatcher = () => Application.Current?.Dispatcher;
 
         /// <summary>
         /// Bound by the transfer list, so changed on the UI thread.
@@ -40,6 +46,8 @@ namespace Vallevik.Storage
             }
             foreach (var job in JsonConvert.DeserializeObject<List<Job>>(File.ReadAllText(JobsPath, Encoding.UTF8)))
             {
+                // Saved while it ran; it waits for 重试 now.
+                job.StatusId = 0;
                 Add(job);
             }
         }
@@ -55,13 +63,36 @@ namespace Vallevik.Storage
         {
             Jobs[job.OrderGuid ?? job.Key] = job;
             job.OnJobOneFileSuccess += (sender, task) => Save();
-            job.OnJobSuccess += sender =>
-            {
-                Jobs.Remove(sender.OrderGuid ?? sender.Key);
-                OnUiThread(() => ListOf(sender).Remove(sender));
-                Save();
-            };
+            job.OnJobSuccess += Remove;
             OnUiThread(() => ListOf(job).Add(job));
+        }
+
+        /// <summary>
+        /// A finished job, or a cancelled upload (the backend has dropped it), leaves the list and
+        /// the saved jobs.
+        /// </summary>
+        public void Remove(Job job)
+        {
+            Jobs.Remove(job.OrderGuid ?? job.Key);
+            OnUiThread(() => ListOf(job).Remove(job));
+            Save();
+        }
+
+        /// <summary>
+        /// At sign-out: the jobs stop and are forgotten; they stay saved for that user's next login.
+        /// </summary>
+        public void Clear()
+        {
+            foreach (var job in Jobs.Values)
+            {
+                job.Cancel();
+            }
+            Jobs.Clear();
+            OnUiThread(() =>
+            {
+                UploadJobs.Clear();
+                DownloadJobs.Clear();
+            });
         }
 
         private ObservableCollection<Job> ListOf(Job job) => job.Type == StorageType.Upload ? UploadJobs : DownloadJobs;
@@ -81,14 +112,15 @@ namespace Vallevik.Storage
 
         private static void OnUiThread(Action action)
         {
-            var dispatcher = Application.Current?.Dispatcher;
+            var dispatcher = UiDispatcher();
             if (dispatcher == null || dispatcher.CheckAccess())
             {
                 action();
             }
             else
             {
-                dispatcher.Invoke(action);
+                // The Delegate overload, which Mono's WindowsBase has too.
+                dispatcher.Invoke((Delegate)action);
             }
         }
     }

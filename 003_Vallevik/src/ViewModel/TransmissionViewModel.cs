@@ -151,6 +151,7 @@ namespace Vallevik.ViewModel
                             if (r.Result.Success)
                             {
                                 job.Cancel();
+                                StorageManager.Current.Remove(job);
                             }
                             else
                             {
