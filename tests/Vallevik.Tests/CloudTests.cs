@@ -61,7 +61,7 @@ namespace Vallevik.Tests
         }
 
         [Fact]
-        public void AliyunMultipartUploadListsByPrefixAndDeletes()
+        public void AliyunUploadsTwoFilesOnOneClientResumesACancelledOneListsAndDeletes()
         {
             var info = new CloudInfo
             {
@@ -69,16 +69,33 @@ namespace Vallevik.Tests
                 Content = JsonConvert.SerializeObject(new AliyunParam { BucketName = "ali", EndPoint = "local", AccessKeyId = "id", AccessKeySecret = "secret" })
             };
             var source = ServerFixture.NewFile(2500000);
-            Assert.True(CloudFactory.Create(info, LoadEnum.LoadUpConfig).Upload("x/one.bin", source, null));
             var cloud = CloudFactory.Create(info, LoadEnum.LoadUpConfig);
+            int stored = 0;
+            cloud.OnUploadSuccess = message => stored++;
+            Assert.True(cloud.Upload("x/one.bin", source, null));
             Assert.True(cloud.Upload("y/two.bin", ServerFixture.NewFile(10), null));
+            Assert.Equal(2, stored);
+
+            // Cancelled after its first part, then resumed from the parts already sent.
+            var photo = ServerFixture.NewFile(20 * 1024 * 1024, 7);
+            cloud.OnUploadProcess = (percent, bytes) => cloud.CancelUpload();
+            Assert.False(cloud.Upload("shoot/a.tif", photo, null));
+            System.Threading.Thread.Sleep(500);
+            var resume = cloud.GetUploadResumeOffset("shoot/a.tif");
+            Assert.NotNull(resume);
+            long first = -1;
+            cloud.OnUploadProcess = (percent, bytes) => { if (first < 0) first = bytes; };
+            Assert.True(cloud.Upload("shoot/a.tif", photo, resume));
+            Assert.True(first > 1024 * 1024);
+            Assert.Equal(3, stored);
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(CloudSdk.LocalObjectStore.ObjectPath("ali", "shoot/a.tif")));
 
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(CloudSdk.LocalObjectStore.ObjectPath("ali", "x/one.bin")));
             var listed = cloud.GetFileList(1, "x/");
             Assert.Equal("x/one.bin", Assert.Single(listed).FileName);
             Assert.Equal(2500000, listed[0].FileSize);
 
-            Assert.Equal(ApiResponse.ExecuteStatus.Success, cloud.DeleteFileList(new[] { "x/one.bin", "y/two.bin" }).Status);
+            Assert.Equal(ApiResponse.ExecuteStatus.Success, cloud.DeleteFileList(new[] { "x/one.bin", "y/two.bin", "shoot/a.tif" }).Status);
             Assert.Null(cloud.GetFileList(10, ""));
         }
 

@@ -161,15 +161,15 @@ namespace Cloud.Aliyun
             // before the part loop starts.
             int autoUploadNum = 10;
 
-            if (resumeUpInfo != null && resumeUpInfo.LastInfo != null)
-            {
-                // A saved upload ID resumes an existing multipart upload instead of starting a new
-                // one.
-                _uploadId = resumeUpInfo.LastInfo as string;
-            }
+            // The state of one upload starts anew, so one client can upload several files.
+            _cancelUpload = false;
+            _isUploadSuccess = false;
+            _isNetworkInterrupt = false;
+            _uploadSuccessList = null;
+            // A saved upload ID resumes an existing multipart upload instead of starting a new
+            // one.
+            _uploadId = resumeUpInfo != null ? resumeUpInfo.LastInfo as string : null;
 
-            // _uploadId is instance state cleared only on abort, so a second Upload on the same
-            // instance reuses the previous ID.
             while (string.IsNullOrEmpty(_uploadId))
             {
                 try
@@ -314,13 +314,12 @@ namespace Cloud.Aliyun
                     }
                     else
                     {
-                        // A cancel saves the resume point and returns true, so callers cannot tell
-                        // cancellation from success by the return value.
+                        // A cancel saves the resume point and returns false: the file is not stored.
                         if (uploadPartCtx.CompletedParts > 0)
                         {
                             SaveUploadIdAndRate(_uploadId, uploadPartCtx.CompletedParts * PartSize, serverFileName);
                         }
-                        return true;
+                        return false;
                     }
                 }
 
@@ -348,6 +347,7 @@ namespace Cloud.Aliyun
             }
             else
             {
+                if (OnUploadSuccess != null) OnUploadSuccess.Invoke("上传成功");
                 try
                 {
                     // After a successful assembly the resume file is deleted, so a later upload of
@@ -562,7 +562,8 @@ namespace Cloud.Aliyun
                 // Must match the format parsed by GetUploadResumeOffset.
                 string content = uploadId + "-" + uploadRate;
 
-                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ResumeUpDir", "Aliyun");
+                // The resume file's own folder: a key may hold folders (shoot/a.tif).
+                string path = Path.GetDirectoryName(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ResumeUpDir", "Aliyun", serverFileName + ".txt"));
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
