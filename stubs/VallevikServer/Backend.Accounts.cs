@@ -105,8 +105,7 @@ namespace VallevikServer
 
         List<object> PhotoList(JToken ids)
         {
-            var list = (ids as JArray ?? new JArray()).Select(t => PhotoOf(t.Type == JTokenType.Object ? (long)t["id"] : (long)t)).Where(p => p != null).ToList();
-            return list.Count >= 3 ? list : new List<object>();
+            return (ids as JArray ?? new JArray()).Select(t => PhotoOf(t.Type == JTokenType.Object ? (long)t["id"] : (long)t)).Where(p => p != null).ToList();
         }
 
         object CustomerInfoOf(User user)

@@ -66,6 +66,15 @@ namespace Vallevik.Tests
             var page = new WebClient { Encoding = Encoding.UTF8 }.DownloadString(fixture.Server.Address + "/studio?guid=" + found.StudioGuid + "&from=&typeId=2");
             Assert.Contains("window.external.Post(2,12,false)", page);
             Assert.Contains("window.external.AddFavorites()", page);
+
+            // A profile of one sample and two environment photos loads, its other slots blank.
+            var fewer = BackendTests.Register(fixture, UserType.工作室, BackendTests.NewPhone());
+            Assert.True(PhotoStudioService.UpdateStudioInfo(new UpdateUserInfo { name = "三张图的工作室", demoPhoto = demo.Take(1).ToList(), environmentPhoto = environment.Take(2).ToList() }, fewer).Result);
+            var profile = PhotoStudioService.GetPhotoStudioInfo(fewer).Result;
+            Assert.Equal((long)demo[0], profile.DemoPhoto1.Id);
+            Assert.Equal(0, profile.DemoPhoto2.Id);
+            Assert.Equal((long)environment[1], profile.EnvironmentPhoto2.Id);
+            Assert.Equal(0, profile.EnvironmentPhoto3.Id);
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace Vallevik.CalbeFen
         StudioSearchResultItem data;
         WebClient downloader;
         string tempSavePath;
+        string partPath;
         public ProductViewItem(StudioSearchResultItem data)
         {
             InitializeComponent();
@@ -37,8 +38,8 @@ namespace Vallevik.CalbeFen
             var cachePath = Path.Combine(Directory.GetCurrentDirectory(), "temp");
             if (!Directory.Exists(cachePath)) Directory.CreateDirectory(cachePath);
             tempSavePath = Path.Combine(cachePath, filename + ".jpg");
-            // A file that exists is treated as complete, because failed downloads are deleted in
-            // the completion handler.
+            // A file that exists is complete, because a download becomes the cache file only once
+            // it has finished.
             if (File.Exists(tempSavePath))
             {
                 displayLocalImage(tempSavePath);
@@ -62,16 +63,21 @@ namespace Vallevik.CalbeFen
                 imageSource.EndInit();
                 img.Source = imageSource;
             }
-            catch { }
+            catch
+            {
+                // A cache file that does not decode is dropped, so the next load downloads it again.
+                File.Delete(file);
+            }
         }
 
         private void downlaodImage(String url)
         {
             downloader = new WebClient();
             downloader.DownloadFileCompleted += DownloadClient_DownloadFileCompleted;
-            // Downloads straight into the cache path. A partial file can exist until the
-            // completion handler runs.
-            downloader.DownloadFileAsync(new Uri(url), tempSavePath);
+            // Downloads into a part file of its own, so no other card or later run sees it before
+            // the completion handler makes it the cache file.
+            partPath = tempSavePath + "." + Guid.NewGuid().ToString("N") + ".part";
+            downloader.DownloadFileAsync(new Uri(url), partPath);
         }
 
         /// <summary>
@@ -95,6 +101,8 @@ namespace Vallevik.CalbeFen
                 }
                 else
                 {
+                    // Another card with the same photo may have finished first.
+                    if (File.Exists(tempSavePath)) removeTempFile(); else File.Move(partPath, tempSavePath);
                     displayLocalImage(tempSavePath);
                 }
             }
@@ -103,7 +111,7 @@ namespace Vallevik.CalbeFen
 
         private void removeTempFile()
         {
-            File.Delete(tempSavePath);
+            File.Delete(partPath);
         }
 
         /// <summary>

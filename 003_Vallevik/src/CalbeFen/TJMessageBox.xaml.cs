@@ -88,7 +88,7 @@ namespace Vallevik.CalbeFen
 
         public static void ShowDialog(Window owner, string title, string content, string contentLevel2 = "")
         {
-            TJMessageBox.preShow(title, content, contentLevel2).ShowDialog();
+            TJMessageBox.preShow(title, content, contentLevel2, null, owner).ShowDialog();
         }
 
         /// <summary>

@@ -34,12 +34,12 @@ namespace Vallevik.Core
             foreach (Process process in processes)
             {
                 // Another process with the same name means another client is running; the new one
-                // asks to shut down, but start-up continues to the end of this method since
-                // Shutdown does not return early.
+                // warns once and shuts down without starting up.
                 if (process.Id != current.Id && process.ProcessName == current.ProcessName)
                 {
                     MessageBox.Show("当前已有正在运行的客户端", "提示", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     Current.Shutdown(0);
+                    return;
                 }
             }
             log4net.ILog log = log4net.LogManager.GetLogger(this.GetType());

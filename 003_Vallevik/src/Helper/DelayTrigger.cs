@@ -42,20 +42,22 @@ namespace Vallevik.Helper
                 return;
             }
 
+            // Set before the task starts, so a second key right after this one joins this wait.
+            isDelaying = true;
             Task.Factory.StartNew(() =>
             {
-                isDelaying = true;
                 do
                 {
                     canExecute = true;
                     Thread.Sleep(delayTime);
                 } while (!canExecute);
 
+                // Cleared before the callback takes the key, so a later key starts a new wait.
+                isDelaying = false;
+
                 // The callback runs on the UI dispatcher with the key current at that moment. It
                 // needs Application.Current.
                 Application.Current.Dispatcher.BeginInvoke(OnExecute, currentKey);
-
-                isDelaying = false;
             });
         }
     }

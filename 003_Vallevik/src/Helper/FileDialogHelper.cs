@@ -40,7 +40,7 @@ namespace Vallevik.Helper
                         return fileDialog.FileName;
                     }
                     else
-                        return string.Empty;
+                        return null;
                 }
             }
             catch (Exception e)

@@ -665,14 +665,13 @@ namespace Vallevik.Model
                     this.environmentPhotos = new List<PhotoDto>() { new PhotoDto(), new PhotoDto(), new PhotoDto() };
                 }
 
-                // Indexes 0..2 with no length check: a list of one or two photos throws
-                // ArgumentOutOfRangeException here, and a fourth photo or more is never shown in a
-                // slot.
+                // A list of one or two photos leaves the other slots blank; a fourth photo or more
+                // has no slot.
                 this.EnvironmentPhoto1 = this.environmentPhotos[0];
 
-                this.EnvironmentPhoto2 = this.environmentPhotos[1];
+                this.EnvironmentPhoto2 = this.environmentPhotos.Count > 1 ? this.environmentPhotos[1] : new PhotoDto();
 
-                this.EnvironmentPhoto3 = this.environmentPhotos[2];
+                this.EnvironmentPhoto3 = this.environmentPhotos.Count > 2 ? this.environmentPhotos[2] : new PhotoDto();
             }
         }
 
@@ -690,7 +689,7 @@ namespace Vallevik.Model
                 return this.demoPhotos;
             }
             // Same three-slot rule as EnvironmentPhotos: null or empty becomes three blank photos,
-            // and one or two entries throw when indexed.
+            // and one or two entries leave the other slots blank.
             set
             {
                 this.demoPhotos = value;
@@ -704,9 +703,9 @@ namespace Vallevik.Model
                 // rebind after DemoPhotos is replaced.
                 this.DemoPhoto1 = this.demoPhotos[0];
 
-                this.DemoPhoto2 = this.demoPhotos[1];
+                this.DemoPhoto2 = this.demoPhotos.Count > 1 ? this.demoPhotos[1] : new PhotoDto();
 
-                this.DemoPhoto3 = this.demoPhotos[2];
+                this.DemoPhoto3 = this.demoPhotos.Count > 2 ? this.demoPhotos[2] : new PhotoDto();
             }
         }
 

@@ -93,6 +93,11 @@ namespace Vallevik.View
                 // Lists are filled on the UI thread because the combo boxes observe these
                 // collections.
                 this.Dispatcher.BeginInvoke(new Action(() => {
+                    // Closed before the answer came: Unloaded has dropped the lists.
+                    if (this.ReasonList == null)
+                    {
+                        return;
+                    }
                     // 投诉原因
                     if (response.Result.Reasons != null && response.Result.Reasons.Count() > 0)
                     {
@@ -111,9 +116,9 @@ namespace Vallevik.View
                         }
                     }
 
-                    // "0.##" keeps at most two decimals, e.g. 12.345 shows as 12.35 and 12.0 as
-                    // 12.
-                    txt_backPrice.Text = response.Result.MaxRefoundMoney.ToString("0.##") ;
+                    // Cut to two decimals, not rounded, so the prefilled amount never exceeds the
+                    // maximum: 12.345 shows as 12.34 and 12.0 as 12.
+                    txt_backPrice.Text = (Math.Floor((decimal)response.Result.MaxRefoundMoney * 100) / 100).ToString("0.##") ;
                     // The server value replaces the maxRefoundMoney passed to Show, so the OK
                     // check compares against this figure once loading succeeds.
                     maxRefoundMoney = response.Result.MaxRefoundMoney;

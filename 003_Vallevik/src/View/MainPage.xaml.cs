@@ -124,6 +124,8 @@ namespace Vallevik.View
         }
 
 
+        private int searchCount;
+
         /// <summary>
         /// Searches studios with the current price band, photo type and keyword. resetPageIndex is
         /// false only for paging, so a filter change always starts again at page 1.
@@ -151,6 +153,8 @@ namespace Vallevik.View
             // starts.
             var pindex = pageControl.PageIndex;
             var key = txtSearchKey.Text.Trim();
+            // Only the newest search may fill the page: an older one that answers later is dropped.
+            var search = ++searchCount;
             waitProgress.Play = true;
 
             Task.Factory.StartNew(() =>
@@ -169,6 +173,10 @@ namespace Vallevik.View
 
                     System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                     {
+                        if (search != searchCount)
+                        {
+                            return;
+                        }
                         // Page size comes from the server's MaxResultCount, so the pager follows
                         // whatever the server returned.
                         pageControl.PageSize = response.Result.MaxResultCount;
@@ -183,6 +191,10 @@ namespace Vallevik.View
 
                     System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                     {
+                        if (search != searchCount)
+                        {
+                            return;
+                        }
                         // On failure the pager is reset and the empty list shows the no-data
                         // panel.
                         pageControl.RecordCount = 0;

@@ -82,10 +82,13 @@ namespace Vallevik.ViewModel
                 {
                     customerInfoResponse = PhotoStudioService.GetPhotoStudioInfo(GlobalContext.Current.BasicParam);
                 }
-                // On failure this returns with IsExecuting still true and the fields left as they
+                // On failure the error is shown, the form is freed and the fields are left as they
                 // were.
                 if (!customerInfoResponse.Success)
                 {
+                    IsExecuting = false;
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        TJMessageBox.Show(AuthenticationWindow.Current, "提示", customerInfoResponse.Error.Message)));
                     return;
                 }
                 // Later code reads the fetched details from GlobalContext, including loadCities
@@ -176,6 +179,7 @@ namespace Vallevik.ViewModel
                 {
                     if (provinceResponse.Success)
                     {
+                        ProvinceList.Clear();
                         foreach (var item in provinceResponse.Result)
                         {
                             ProvinceList.Add(item);
@@ -641,6 +645,9 @@ namespace Vallevik.ViewModel
             {
                 photoDto.Id = 0;
                 photoDto.ThumbnailUrl = null;
+                // The emptied slot shows its upload button again, so the upload can be retried.
+                if (tag == 2) BtnIdCardAVisibility = true;
+                if (tag == 3) BtnIdCardBVisibility = true;
             }
         }
 

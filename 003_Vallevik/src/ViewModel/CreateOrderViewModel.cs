@@ -1127,7 +1127,12 @@ namespace Vallevik.ViewModel
             {
                 IList<PhotoRequireExampleInput> exampleInput = null;
                 var pr = prc.Items.FirstOrDefault(c => c.IsSelected);
-                // The selected item of each catalog is taken as present.
+                // A catalog with nothing selected (a returned order may have no entry for it) is
+                // left out.
+                if (pr == null)
+                {
+                    continue;
+                }
                 if (pr.ExamplePhotoList.Count > 0)
                 {
                     exampleInput = new List<PhotoRequireExampleInput>();

@@ -126,6 +126,8 @@ namespace Vallevik.ViewModel
             {
                 path = dialog.SelectedPath;
                 ExportIndex = 1;
+                // A failed export leaves no file name, so no earlier file is shown as its result.
+                ExcelFileName = null;
                 task = Task.Factory.StartNew(() =>
                 {
                     ApiResponse<BalanceRecord> response = null;
@@ -154,17 +156,26 @@ namespace Vallevik.ViewModel
                     }
                     exportData(response.Result.Items, path);
                 });
-                // The wait ensures ExportIndex 2 and the path message come only after the task has
-                // finished.
-                if (task != null) Task.WaitAll(task);
-                ExportIndex = 2;
-                // The path is sent only when a file name exists. Before any successful export the
-                // name is null.
-                if (!string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(ExcelFileName))
+                // The window stays free while the task runs: ExportIndex 2 and the path message
+                // come after it has finished, and a failure to write the file is shown instead.
+                task.ContinueWith(t =>
                 {
-                    Messenger.Default.Send(path + @"\" + ExcelFileName, "sendFullPath");
-                }
+                    if (t.IsFaulted)
+                    {
+                        ExportIndex = 0;
+                        System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                            TJMessageBox.Show(ExportTablePage.Current, "导出失败", t.Exception.InnerException.Message, string.Empty)));
+                        return;
+                    }
+                    // Done, and the path sent, only when this export wrote a file.
+                    ExportIndex = string.IsNullOrEmpty(ExcelFileName) ? 0 : 2;
+                    if (!string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(ExcelFileName))
+                    {
+                        Messenger.Default.Send(path + @"\" + ExcelFileName, "sendFullPath");
+                    }
+                });
             }
+            dialog.Dispose();
         }
         private void exportData(IList<BalanceRecordInfo> dataStream, string path)
         {

@@ -207,6 +207,7 @@ namespace Vallevik.ViewModel
 		public IList<StudioSearchResultItem> StudioList { get; set; }
 		private DelayTrigger keyDelayTrigger;
 		private DelayTrigger priceDelayTrigger;
+		private int searchCount;
 		/// <summary>
 		/// Does nothing until a photo type is selected, so no search runs before the type list has
 		/// loaded.
@@ -220,6 +221,8 @@ namespace Vallevik.ViewModel
 			{
 				this.PageIndex = 1;
 			}
+			// Only the newest search may fill the list and clear IsSearching.
+			var search = ++searchCount;
 			Task.Factory.StartNew(() =>
 			{
 				// A 300 ms pause before the request on the worker thread.
@@ -236,6 +239,10 @@ namespace Vallevik.ViewModel
 				}
 				//获取工作室
 				var response = Services.PhotoStudioService.GetStudioByMainPage(this.MinPrice, maxPrice, this.SearchKey, photoTypeId, this.PageIndex - 1, GlobalContext.Current.BasicParam);
+				if (search != searchCount)
+				{
+					return;
+				}
 				// PageSize, RecordCount and IsSearching are set from the worker thread. Only the
 				// collection changes are marshalled to the dispatcher.
 				IsSearching = false;

@@ -37,8 +37,8 @@ namespace Vallevik.ViewModel
                 RegisterErrorMessage = "";
                 // An empty phone number returns without any message.
                 if (string.IsNullOrEmpty(Phone)) return;
-                int test;
-                if (int.TryParse(Phone,out test) || Phone.Length > 11)
+                long test;
+                if (!long.TryParse(Phone,out test) || Phone.Length > 11)
                 {
                     SmsSendErrorMessage = "请输入合法的手机号";
                     return;

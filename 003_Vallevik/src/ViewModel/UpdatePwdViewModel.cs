@@ -200,8 +200,9 @@ namespace Vallevik.ViewModel
             }
             else
             {
-                // Moves from step 1 onward, which also updates StepText.
-                StepIndex++;
+                // The password is already changed, so step 1 leads to the success step, which also
+                // updates StepText.
+                StepIndex = 3;
             }
         }
         private bool checkPwdConsistency()

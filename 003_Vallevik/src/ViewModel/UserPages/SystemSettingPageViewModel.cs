@@ -77,8 +77,8 @@ namespace Vallevik.ViewModel.UserPages
         /// </summary>
         private void openWorDir()
         {
-            // Only null is checked; an empty or missing path still reaches Process.Start.
-            if (GlobalContext.Current.UserConfig.OrderFileRootPath == null)
+            // An empty path or a folder that is gone is not opened, since Process.Start would throw.
+            if (string.IsNullOrEmpty(GlobalContext.Current.UserConfig.OrderFileRootPath) || !System.IO.Directory.Exists(GlobalContext.Current.UserConfig.OrderFileRootPath))
             {
                 return;
             }
