@@ -12,6 +12,12 @@ namespace Vallevik.Converter
             var order = values[0] as Order;
             var customer = values[1] as Customer;
             var chat = values[2] as OrderChatMessage;
+            // Until the order, the signed-in customer and the message are all bound, there is
+            // nothing to show.
+            if (order == null || customer == null || chat == null)
+            {
+                return null;
+            }
             var key = parameter.ToString().ToLower();
             var isSelf = customer.UserType == chat.UserType;
             if (key == "name")
