@@ -42,6 +42,10 @@ namespace Cloud
         /// 线程锁对象
         /// </summary>
         private Object _lock;
+        /// <summary>
+        /// 第几次开启，旧的监听循环据此退出
+        /// </summary>
+        private int generation;
         public event SpeedEventHandler OnSpeedChanged;
 
         /// <summary>
@@ -70,8 +74,10 @@ namespace Cloud
             currentOffset = this.lastOffset = lastOffset;
             this.totalSize = totalSize;
             monitorStatus = true;
-            // The loop runs on a pool thread until StopMonitor is called.
-            System.Threading.Tasks.Task.Factory.StartNew(Monitor);
+            // The loop runs on a pool thread until StopMonitor is called, or until a later start
+            // replaces it.
+            var mine = ++generation;
+            System.Threading.Tasks.Task.Factory.StartNew(() => Monitor(mine));
         }
         /// <summary>
         /// 关闭监视器
@@ -82,9 +88,9 @@ namespace Cloud
         }
 
 
-        private void Monitor()
+        private void Monitor(int mine)
         {
-            while (monitorStatus)
+            while (monitorStatus && mine == generation)
             {
                 Thread.Sleep(stepTime);
                 lock (_lock)

@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using Xunit;
 using static Cloud.Enums;
 
@@ -99,6 +101,47 @@ namespace Vallevik.Tests
             Assert.Null(cloud.GetFileList(10, ""));
         }
 
+        /// <summary>Runs an upload that must end, and answers what it answered.</summary>
+        static bool Ends(Func<bool> upload)
+        {
+            var run = Task.Run(upload);
+            Assert.True(run.Wait(30000), "the upload never ends");
+            return run.Result;
+        }
+
+        [Fact]
+        public void AliyunUploadEndsForAnEmptyFileAResumeOfSentPartsAndALostUpload()
+        {
+            var info = new CloudInfo
+            {
+                CloudServiceName = CloudConstcs.ALI_CODE,
+                Content = JsonConvert.SerializeObject(new AliyunParam { BucketName = "oss", EndPoint = "local", AccessKeyId = "id", AccessKeySecret = "secret" })
+            };
+            var cloud = CloudFactory.Create(info, LoadEnum.LoadUpConfig);
+            Assert.True(Ends(() => cloud.Upload("empty.jpg", ServerFixture.NewFile(0), null)));
+            Assert.Empty(File.ReadAllBytes(CloudSdk.LocalObjectStore.ObjectPath("oss", "empty.jpg")));
+
+            // Both parts reached the server, but the object was never assembled.
+            var source = ServerFixture.NewFile(1500000, 3);
+            var oss = new Aliyun.OSS.OssClient("local", "id", "secret");
+            var uploadId = oss.InitiateMultipartUpload(new Aliyun.OSS.InitiateMultipartUploadRequest("oss", "sent.bin")).UploadId;
+            for (int part = 1; part <= 2; part++)
+            {
+                using (var stream = File.OpenRead(source))
+                {
+                    stream.Seek((part - 1) * 1024 * 1024, SeekOrigin.Begin);
+                    var request = new Aliyun.OSS.UploadPartRequest("oss", "sent.bin", uploadId) { InputStream = stream, PartSize = 1024 * 1024, PartNumber = part };
+                    oss.EndUploadPart(oss.BeginUploadPart(request, null, null));
+                }
+            }
+            Assert.True(Ends(() => cloud.Upload("sent.bin", source, new ResumeInfo { LastInfo = uploadId, LastOffset = 1500000 })));
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(CloudSdk.LocalObjectStore.ObjectPath("oss", "sent.bin")));
+
+            // The server no longer holds the saved upload: its parts fail, and the next try starts anew.
+            Assert.False(Ends(() => cloud.Upload("lost.bin", source, new ResumeInfo { LastInfo = "gone" })));
+            Assert.True(Ends(() => cloud.Upload("lost.bin", source, cloud.GetUploadResumeOffset("lost.bin"))));
+        }
+
         [Fact]
         public void TencentCos4UploadsListsAndDeletes()
         {
@@ -157,6 +200,41 @@ namespace Vallevik.Tests
             Assert.True(progress[0].Item2 > 300000);
             Assert.Equal(Tuple.Create(100.0, 1000000L), progress[progress.Count - 2]);
             Assert.Equal(100.0, progress.Last().Item1);
+        }
+
+        [Fact]
+        public void DownloadFromAServerThatIgnoresRangesOrGivesNoSizeSavesTheWholeFile()
+        {
+            var data = File.ReadAllBytes(ServerFixture.NewFile(200000, 5));
+            var port = ServiceLayerTests.FreePort();
+            using (var listener = new HttpListener())
+            {
+                // Every GET gets the whole body with 200; HEAD tells the size of "full" only.
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        var head = context.Request.HttpMethod == "HEAD";
+                        context.Response.StatusCode = head && !context.Request.Url.AbsolutePath.EndsWith("full") ? 204 : 200;
+                        if (context.Response.StatusCode == 200) { context.Response.ContentLength64 = data.Length; }
+                        if (!head) { context.Response.OutputStream.Write(data, 0, data.Length); }
+                        context.Response.Close();
+                    }
+                });
+                var cloud = CloudFactory.CreateCloud(CloudConstcs.QINIU_CODE, Token("b"), "127.0.0.1:" + port + "/b", LoadEnum.LoadAll);
+                cloud.SetDownloadSetting(new DownloadSetting(64 * 1024, 2, 0));
+                var folder = NewFolder();
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(Path.Combine(folder, "full"), data.Take(50000).ToArray());
+
+                Assert.True(cloud.Download("full", folder, "full", null));
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "full")));
+                Assert.True(cloud.Download("nosize", folder, "nosize", null));
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "nosize")));
+            }
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Vallevik.Tests
             public void Dispose() { listener.Close(); }
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -200,7 +200,8 @@ namespace Cloud.Aliyun
             // Ceiling division: for example, 2,500,000 bytes gives 2 full 1 MB parts plus a
             // remainder, so 3 parts.
             long partCount = fileSize / (PartSize);
-            if ((fileSize % (PartSize)) != 0)
+            // An empty file is one empty part, so a callback comes and assembles it.
+            if ((fileSize % (PartSize)) != 0 || fileSize == 0)
             {
                 partCount++;
             }
@@ -272,7 +273,8 @@ namespace Cloud.Aliyun
                         if (_stopTask)
                         {
                             // Waits until only the current slot remains, then resets the count, so
-                            // the pending stream for this index is dropped without being sent.
+                            // the pending stream for this index is closed without being sent.
+                            uploadPartFile.Close();
                             while (_uploadingTaskNumber > 1)
                             {
                                 Thread.Sleep(3);
@@ -288,11 +290,10 @@ namespace Cloud.Aliyun
                             else
                             {
                                 // When retries run out, the server-side upload is aborted and
-                                // _uploadId cleared, yet the progress saved next still records
-                                // that aborted ID.
+                                // _uploadId cleared, so no resume point is left to save.
                                 DeleteTempUploadFile(serverFileName, _uploadId);
                                 if (OnUploadFailure != null) OnUploadFailure.Invoke("分片上传失败！");
-                                if (uploadPartCtx.CompletedParts > 0)
+                                if (uploadPartCtx.CompletedParts > 0 && !string.IsNullOrEmpty(_uploadId))
                                 {
                                     // The saved offset is completed parts × 1 MB, so it can exceed
                                     // the file size when the short last part is among them.
@@ -323,8 +324,7 @@ namespace Cloud.Aliyun
                     }
                 }
 
-                // Blocks until the callback has seen every part. If a part never completes, this
-                // waits forever.
+                // Blocks until the callback has seen every part, or a part has failed.
                 uploadPartCtx.WaitEvent.WaitOne(); // 等待所有请求完成           
             }
             catch (Exception ex)
@@ -490,6 +490,11 @@ namespace Cloud.Aliyun
             }
             catch (Exception)
             {
+                // A failed part closes its file and ends the wait: the object is not stored, and
+                // the parts that were sent stay for a resume.
+                UploadPartContextWrapper failed = (UploadPartContextWrapper)ar.AsyncState;
+                failed.PartStream.Close();
+                failed.Context.WaitEvent.Set();
             }
         }
         /// <summary>
@@ -609,9 +614,15 @@ namespace Cloud.Aliyun
                     ctx.PartETags.Add(part.PartETag);
                 }
 
+                // With every part on the server (an earlier assembly failed), the last one is sent
+                // again, so that its callback assembles the object.
+                if (ctx.PartETags.Count == ctx.TotalParts)
+                {
+                    ctx.PartETags.RemoveAt(ctx.PartETags.Count - 1);
+                }
                 // Parts already on the server count toward CompletedParts, so the callback
                 // triggers assembly once the remaining ones finish.
-                ctx.CompletedParts = listResult.Parts.Count();
+                ctx.CompletedParts = ctx.PartETags.Count;
                 _uploadSuccessList = ctx.PartETags.Select(eTag => eTag.PartNumber).ToList();
             }
             catch (Exception)

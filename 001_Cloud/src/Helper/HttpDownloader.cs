@@ -209,6 +209,12 @@ namespace Cloud.Helper
                     }
                 }
                 response = (HttpWebResponse)request.GetResponse();
+                // A server that ignores the range sends the whole body, which then replaces the
+                // partial file instead of being appended to it.
+                if (!(response.StatusCode == HttpStatusCode.PartialContent && response.ContentLength != totalSize))
+                {
+                    currentOffset = 0;
+                }
                 using (Stream stream = response.GetResponseStream())
                 {
                     changeArgs.TotalSize = totalSize;
@@ -217,10 +223,8 @@ namespace Cloud.Helper
                     using (fileStream = new FileStream(savePath, currentOffset == 0 ? FileMode.Create : FileMode.Append, FileAccess.Write))
                     {
                         // Resume only when the server really sent a partial body shorter than the
-                        // whole file; otherwise the offset is reset to 0 and counting starts from
-                        // the beginning. The file is still open in Append mode then, so a full 200
-                        // response is written after the existing bytes and the size check below
-                        // reports the mismatch.
+                        // whole file; otherwise the offset is 0, the file was opened anew and
+                        // counting starts from the beginning.
                         if (currentOffset != 0 && (response.StatusCode == HttpStatusCode.PartialContent && response.ContentLength != totalSize))
                         {
                             fileStream.Seek(startPosition, SeekOrigin.Begin);
@@ -268,8 +272,9 @@ namespace Cloud.Helper
                         localFileLenght = changeArgs.CurrentSize;
                     }
                     // Example: totalSize 1048576 with 1040000 bytes on disk records an error,
-                    // which makes the caller retry from 1040000.
-                    if (totalSize != localFileLenght)
+                    // which makes the caller retry from 1040000. A size the server did not give
+                    // (0 or -1) is not checked.
+                    if (totalSize > 0 && totalSize != localFileLenght)
                     {
                         complateArgs.Error = new Exception(string.Format("远程文件字节:[{0}]与本地文件字节:[{1}]不一致", totalSize, localFileLenght));
                     }
@@ -329,7 +334,7 @@ namespace Cloud.Helper
                 return flag;
             }
             // A missing or zero size is fetched with HEAD; if the server does not return 200, the
-            // size stays 0 and every attempt will fail the size check.
+            // size stays 0 and the download is not checked against it.
             if (!totalSize.HasValue || totalSize == 0)
             {
                 try

@@ -112,8 +112,12 @@ namespace Cloud.Txyun4._0
                 {
                     var jarr = (JArray)data["listparts"];
 
-                    var jo = jarr[jarr.Count - 1];
-                    resumeInfo.LastOffset = (long)jo["offset"];
+                    // A session with no part yet resumes from offset 0.
+                    if (jarr.Count > 0)
+                    {
+                        var jo = jarr[jarr.Count - 1];
+                        resumeInfo.LastOffset = (long)jo["offset"];
+                    }
                 }
             }
             // The raw list response is kept so Upload can pass it back to continue the session.
