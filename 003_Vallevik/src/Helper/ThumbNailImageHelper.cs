@@ -20,7 +20,7 @@ namespace Vallevik.Helper
             try
             {
                 string newPath = savePath.Substring(0, savePath.LastIndexOf("\\") + 1);
-                if (!Directory.Exists(newPath))
+                if (newPath != "" && !Directory.Exists(newPath))
                 {
                     Directory.CreateDirectory(newPath);
                 }

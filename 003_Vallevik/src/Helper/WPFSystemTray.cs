@@ -52,9 +52,11 @@ namespace Vallevik.Helper
                 item.Click += menu.Click;
                 if (!string.IsNullOrWhiteSpace(menu.Icon))
                 {
-                    if (File.Exists(menu.Icon))
+                    // Checked and loaded from the same place, under the program's folder.
+                    var icon = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, menu.Icon);
+                    if (File.Exists(icon))
                     {
-                        item.Image = System.Drawing.Image.FromFile(AppDomain.CurrentDomain.BaseDirectory + menu.Icon);
+                        item.Image = System.Drawing.Image.FromFile(icon);
                     }
                 }
                 items[index++] = item;

@@ -550,14 +550,19 @@ namespace Vallevik.Model
 
         private Storage.Job job;
         /// <summary>
-        /// Assigning a job subscribes handlers each time; assigning the same job twice makes each
-        /// event run twice. The previous job is not unsubscribed.
+        /// Assigning a job subscribes its handlers, after those of the previous job, or of the same
+        /// job assigned again, are removed.
         /// </summary>
         public Storage.Job Job
         {
             get { return job; }
             set
             {
+                if (job != null)
+                {
+                    job.OnJobSuccess -= Job_OnJobSuccess;
+                    job.OnJobFault -= Job_OnJobFault;
+                }
                 job = value;
                 RaisePropertyChanged("Job");
                 if (job != null)

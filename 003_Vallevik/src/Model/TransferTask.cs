@@ -235,8 +235,7 @@ namespace Vallevik.Model
             {
                 this.OrderFileMessage.InTransmission = true;
             }
-            // Sets the uploading status even for download tasks.
-            this.OrderTask.TaskStatus = Enums.TaskStatus.上传中;
+            this.OrderTask.TaskStatus = cloudTaskType == Storage.CloudTasks.Downloader ? Enums.TaskStatus.下载中 : Enums.TaskStatus.上传中;
             this.OrderTask.ErrorMsg = string.Empty;
             _job.Start();
         }

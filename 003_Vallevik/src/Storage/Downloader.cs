@@ -50,7 +50,9 @@ namespace Vallevik.Storage
         /// </summary>
         public void Start()
         {
-            // Handlers are attached before DownloadFileAsync starts, so no event is missed.
+            // Handlers are attached before DownloadFileAsync starts, so no event is missed. A
+            // restart counts its bytes from 0 again.
+            preBytesReceived = 0;
             downloadClient = new WebClient();
             downloadClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadClient_DownloadProgressChanged);
             downloadClient.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadClient_DownloadFileCompleted);
@@ -66,12 +68,15 @@ namespace Vallevik.Storage
             }
             catch (Exception ex)
             {
-                OnCompleted(this,false, ex.Message);
+                downloadClient.Dispose();
+                OnCompleted?.Invoke(this,false, ex.Message);
             }
         }
 
         private void DownloadClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            // The client of this run is done with, whatever its outcome.
+            ((WebClient)sender).Dispose();
             // A cancel from Stop is only logged, and OnCompleted is not raised for it.
             if (e.Cancelled)
             {

@@ -130,6 +130,9 @@ namespace Vallevik.Storage
             {
                 isReadonly = value;
                 RaisePropertyChanged("Readonly");
+                // Files and subfolders already scanned follow the folder.
+                foreach (var f in files) f.Readonly = value;
+                foreach (var d in folders) d.Readonly = value;
             }
         }
 

@@ -54,6 +54,9 @@ namespace Vallevik.View
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
+            // Uploads still running for the closed dialog are stopped.
+            if (originalUploader != null) originalUploader.Stop();
+            if (modifyUploader != null) modifyUploader.Stop();
             Close();
         }
 

@@ -477,6 +477,8 @@ namespace Vallevik.ViewModel
 
                 if (response.Result.Items == null || response.Result.Items.Count() == 0)
                 {
+                    // An empty page resets the button columns too.
+                    Messenger.Default.Send(0, "calculationColumn");
                     return;
                 }
 
@@ -634,6 +636,10 @@ namespace Vallevik.ViewModel
                     // completed-file key; if none matches, null is passed on.
                     var lastMessage = response.Result.Chat.LastOrDefault(c => c.Guid == response.Result.CompletedFileMessageKey);
                     GlobalContext.Current.VM.NewOrderDetailVM.DownloadFile(order, lastMessage);
+                }
+                else
+                {
+                    TJMessageBox.Show(null, "提示", response.Error.Message, "", null);
                 }
 
                 return;

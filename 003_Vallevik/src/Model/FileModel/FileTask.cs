@@ -515,9 +515,8 @@ namespace Vallevik.Model.FileModel
             }
            
 
-            // The resume offset is looked up by FullPath even when saveFolderPath points somewhere
-            // else.
-            long offset = cloudBase.GetDownloadResumeOffset(FullPath);
+            // The resume offset is that of the file being written, in saveFolderPath.
+            long offset = cloudBase.GetDownloadResumeOffset(Path.Combine(saveFolderPath, Path.GetFileName(FullPath)));
             speedMonitor.StartMonitor(offset,FileSize);
 
             // A task that knows only its Url (a preview) takes the cloud name from it.

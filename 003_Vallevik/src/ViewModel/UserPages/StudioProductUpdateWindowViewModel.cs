@@ -207,10 +207,12 @@ namespace Vallevik.ViewModel.UserPages
         /// </summary>
         private void sale()
         {
-            // Status is set before save, so it stays changed on the object even when validation or
-            // the service call fails.
+            // Status is set before save; a save that its checks reject sends nothing, and the
+            // status goes back.
+            var status = product.Status;
             product.Status = 2;
             save();
+            if (!IsLoading) product.Status = status;
         }
         /// <summary>
         /// 下架
@@ -220,8 +222,10 @@ namespace Vallevik.ViewModel.UserPages
             var result = CalbeFen.TJMessageBox.ShowConfirm(View.StudioProductUpdateWindow.Current, "确认", "确认下架产品?", null);
             if (result.HasValue && result.Value)
             {
+                var status = product.Status;
                 product.Status = 3;
                 save();
+                if (!IsLoading) product.Status = status;
             }
         }
 
