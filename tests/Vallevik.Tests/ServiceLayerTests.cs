@@ -131,6 +131,11 @@ namespace Vallevik.Tests
             Assert.Equal(12.5, userAgain.Price);
             Assert.Equal(System.IO.Path.GetTempPath(), userAgain.OrderFileRootPath);
             Assert.NotEqual(userAgain.OrderFileRootPath, ConfigModel.Load("13900000000").OrderFileRootPath);
+
+            // 打开工作目录 leaves a folder that is gone alone.
+            GlobalContext.Current.UserConfig = userAgain;
+            userAgain.OrderFileRootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vallevik-gone-" + Guid.NewGuid().ToString("N"));
+            new ViewModel.UserPages.SystemSettingPageViewModel().OpenWorDirCommand.Execute(null);
         }
     }
 }
