@@ -27,6 +27,12 @@ namespace Vallevik.Tests
         CloudBase Qiniu(string bucket) =>
             CloudFactory.CreateCloud(CloudConstcs.QINIU_CODE, Token(bucket), "127.0.0.1:" + fixture.Port + "/" + bucket, LoadEnum.LoadAll);
 
+        static CloudBase Aliyun(string bucket) => CloudFactory.Create(new CloudInfo
+        {
+            CloudServiceName = CloudConstcs.ALI_CODE,
+            Content = JsonConvert.SerializeObject(new AliyunParam { BucketName = bucket, EndPoint = "local", AccessKeyId = "id", AccessKeySecret = "secret" })
+        }, LoadEnum.LoadUpConfig);
+
         static string NewFolder() => Path.Combine(Path.GetTempPath(), "vallevik-dl-" + Guid.NewGuid().ToString("N"));
 
         [Fact]
@@ -65,13 +71,8 @@ namespace Vallevik.Tests
         [Fact]
         public void AliyunUploadsTwoFilesOnOneClientResumesACancelledOneListsAndDeletes()
         {
-            var info = new CloudInfo
-            {
-                CloudServiceName = CloudConstcs.ALI_CODE,
-                Content = JsonConvert.SerializeObject(new AliyunParam { BucketName = "ali", EndPoint = "local", AccessKeyId = "id", AccessKeySecret = "secret" })
-            };
             var source = ServerFixture.NewFile(2500000);
-            var cloud = CloudFactory.Create(info, LoadEnum.LoadUpConfig);
+            var cloud = Aliyun("ali");
             int stored = 0;
             cloud.OnUploadSuccess = message => stored++;
             Assert.True(cloud.Upload("x/one.bin", source, null));
@@ -112,12 +113,7 @@ namespace Vallevik.Tests
         [Fact]
         public void AliyunUploadEndsForAnEmptyFileAResumeOfSentPartsAndALostUpload()
         {
-            var info = new CloudInfo
-            {
-                CloudServiceName = CloudConstcs.ALI_CODE,
-                Content = JsonConvert.SerializeObject(new AliyunParam { BucketName = "oss", EndPoint = "local", AccessKeyId = "id", AccessKeySecret = "secret" })
-            };
-            var cloud = CloudFactory.Create(info, LoadEnum.LoadUpConfig);
+            var cloud = Aliyun("oss");
             Assert.True(Ends(() => cloud.Upload("empty.jpg", ServerFixture.NewFile(0), null)));
             Assert.Empty(File.ReadAllBytes(CloudSdk.LocalObjectStore.ObjectPath("oss", "empty.jpg")));
 
