@@ -73,7 +73,7 @@ namespace Cloud
             // Only subclasses that call this can download; without it the downloader field stays
             // null and Download throws.
             this.downloader = new HttpDownloader(null);
-            downloader.OnDownloadComplated += downloader_OnDownloadComplated;
+            downloader.OnDownloadCompleted += downloader_OnDownloadCompleted;
             downloader.OnDownloadProgressChanged += downloader_OnDownloadProgressChanged;
             downloader.OnReDownload += Downloader_OnReDownload;
         }
@@ -93,7 +93,7 @@ namespace Cloud
         /// A cancelled download reports only the cancel message and never the success or failure
         /// callbacks.
         /// </summary>
-        void downloader_OnDownloadComplated(object sender, DownloadCompletedEventArgs e)
+        void downloader_OnDownloadCompleted(object sender, DownloadCompletedEventArgs e)
         {
             if (e.Cancelled)
             {
@@ -141,7 +141,7 @@ namespace Cloud
         public virtual bool Download(string serverFileName, string saveFolderPath, string saveFileName, long? totalSize)
         {
             var baseUrl = GetUrl();
-            if (!baseUrl.EndsWith("/")) { baseUrl = baseUrl = $"{baseUrl}/"; }
+            if (!baseUrl.EndsWith("/")) { baseUrl = $"{baseUrl}/"; }
             if (serverFileName.StartsWith("/")) { serverFileName = serverFileName.Substring(1); }
             string url = $"{baseUrl}{serverFileName}";
             return downloader.DownloadFile(url, saveFolderPath, saveFileName, totalSize);

@@ -12,16 +12,16 @@ namespace Cloud
             CloudBase c = null;
             switch (ci.CloudServiceName.ToLower())
             {
-                case "qiniu":
+                case CloudConstcs.QINIU_CODE:
                     c = new Qiniu7._0.QiNiuCloud7(ci, loadEnum);
                     break;
-                case "txyun":
+                case CloudConstcs.TX_CODE:
                     c = new Txyun.TxCloud(ci, loadEnum);
                     break;
-                case "txyun4.0":
+                case CloudConstcs.TX4_CODE:
                     c = new Txyun4._0.TxCloud4(ci, loadEnum);
                     break;
-                case "aliyun":
+                case CloudConstcs.ALI_CODE:
                     c = new Cloud.Aliyun.AliyunCloud(ci, loadEnum);
                     break;
                 default:

@@ -77,7 +77,7 @@ namespace Cloud
             // The loop runs on a pool thread until StopMonitor is called, or until a later start
             // replaces it.
             var mine = ++generation;
-            System.Threading.Tasks.Task.Factory.StartNew(() => Monitor(mine));
+            Task.Factory.StartNew(() => Monitor(mine));
         }
         /// <summary>
         /// 关闭监视器
@@ -100,7 +100,7 @@ namespace Cloud
                     speed = currentOffset == lastOffset ? 0 : Math.Abs(currentOffset - lastOffset) * 1.0 / (stepTime / 1000.0);
                     // Remaining seconds is -1 when the total is unknown or nothing moved in the
                     // last step.
-                    lessTime = (totalSize == 0 || (speed) == 0) ? -1 : Math.Round((double)(totalSize - currentOffset) / speed, 2);
+                    lessTime = (totalSize == 0 || (speed) == 0) ? -1 : Math.Round((totalSize - currentOffset) / speed, 2);
                     // The event runs inside the lock, so a slow handler delays UpdateOffset
                     // callers.
                     this.OnSpeedChanged(speed, lessTime);

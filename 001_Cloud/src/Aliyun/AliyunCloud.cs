@@ -24,7 +24,7 @@ namespace Cloud.Aliyun
         /// <summary>
         /// 阿里云实现对象
         /// </summary>
-        private OssClient _aLiYunClient;
+        private OssClient _aliyunClient;
 
         /// <summary>
         /// 上传成功的分片
@@ -74,7 +74,7 @@ namespace Cloud.Aliyun
         /// Guards _uploadingTaskNumber, which the loop and the upload callbacks both change.
         /// Completed-part state is guarded by the context's own SyncLock.
         /// </summary>
-        private readonly object _locke = new object();
+        private readonly object _lock = new object();
         /// <summary>
         /// 实例化对象
         /// </summary>
@@ -89,11 +89,11 @@ namespace Cloud.Aliyun
             }
             else
             {
-                _aLiYunClient = new OssClient(_aliParam.EndPoint, _aliParam.AccessKeyId, _aliParam.AccessKeySecret);
+                _aliyunClient = new OssClient(_aliParam.EndPoint, _aliParam.AccessKeyId, _aliParam.AccessKeySecret);
 
                 // Sets a static shared client and static event, so every instance made this way
                 // subscribes and the last one created becomes the shared client.
-                OssClient.TempOssClient = _aLiYunClient;
+                OssClient.TempOssClient = _aliyunClient;
 
                 // On a network interrupt the handler sets _stopTask and releases one concurrency
                 // slot, which the upload loop then uses to pause and retry.
@@ -110,8 +110,8 @@ namespace Cloud.Aliyun
             // A param that is not an AliyunParam becomes null here, and the next line throws
             // NullReferenceException.
             _aliParam = param as AliyunParam;
-            CloudCode = "aliyun";
-            CloudName = "阿里云";
+            CloudCode = CloudConstcs.ALI_CODE;
+            CloudName = CloudConstcs.ALI_NAME;
             IsAutoDelete = _aliParam.IsAutoDelete;
 
             if (loadEnum == Enums.LoadEnum.LoadDwConfig)
@@ -120,9 +120,9 @@ namespace Cloud.Aliyun
             }
             else
             {
-                _aLiYunClient = new OssClient(_aliParam.EndPoint, _aliParam.AccessKeyId, _aliParam.AccessKeySecret);
+                _aliyunClient = new OssClient(_aliParam.EndPoint, _aliParam.AccessKeyId, _aliParam.AccessKeySecret);
 
-                OssClient.TempOssClient = _aLiYunClient;
+                OssClient.TempOssClient = _aliyunClient;
 
                 OssClient.NetworkInterruptEvent += GetNetWorkInterruptMsg;
             }
@@ -141,8 +141,8 @@ namespace Cloud.Aliyun
             }
 
             _aliParam = JsonConvert.DeserializeObject<AliyunParam>(param.Content.ToString());
-            CloudCode = "aliyun";
-            CloudName = "阿里云";
+            CloudCode = CloudConstcs.ALI_CODE;
+            CloudName = CloudConstcs.ALI_NAME;
             IsAutoDelete = _aliParam.IsAutoDelete;
             base.InitConfig(param);
         }
@@ -199,9 +199,9 @@ namespace Cloud.Aliyun
 
             // Ceiling division: for example, 2,500,000 bytes gives 2 full 1 MB parts plus a
             // remainder, so 3 parts.
-            long partCount = fileSize / (PartSize);
+            long partCount = fileSize / PartSize;
             // An empty file is one empty part, so a callback comes and assembles it.
-            if ((fileSize % (PartSize)) != 0 || fileSize == 0)
+            if ((fileSize % PartSize) != 0 || fileSize == 0)
             {
                 partCount++;
             }
@@ -227,7 +227,7 @@ namespace Cloud.Aliyun
 
             // Begins at the first gap in the uploaded part numbers. The numbers are 1-based and
             // the returned index is 0-based.
-            int startIndex = FindMinUploadFialPart(_uploadSuccessList);
+            int startIndex = FindMinUploadFailPart(_uploadSuccessList);
             try
             {
                 for (int i = startIndex; i < partCount; i++)
@@ -239,7 +239,7 @@ namespace Cloud.Aliyun
                             // After an interrupt the loop jumps back to the lowest missing part,
                             // so parts sent in flight may be sent again; the callback ignores
                             // duplicates by part number.
-                            i = FindMinUploadFialPart(_uploadSuccessList);
+                            i = FindMinUploadFailPart(_uploadSuccessList);
                         }
 
                         //打开文件                        
@@ -258,7 +258,7 @@ namespace Cloud.Aliyun
                                 PartNumber = (i + 1)
                             };
 
-                        lock (_locke)
+                        lock (_lock)
                         {
                             _uploadingTaskNumber++;
                         }
@@ -310,7 +310,7 @@ namespace Cloud.Aliyun
                             // Completion is handled in UploadPartCallback, which closes the part
                             // stream and, after the last part, assembles the object and sets
                             // WaitEvent.
-                            _aLiYunClient.BeginUploadPart(uploadPartRequest, UploadPartCallback, new UploadPartContextWrapper(uploadPartCtx, uploadPartFile, i + 1));
+                            _aliyunClient.BeginUploadPart(uploadPartRequest, UploadPartCallback, new UploadPartContextWrapper(uploadPartCtx, uploadPartFile, i + 1));
                         }
                     }
                     else
@@ -375,7 +375,7 @@ namespace Cloud.Aliyun
         public void GetNetWorkInterruptMsg(string msg)
         {
             _stopTask = true;
-            lock (_locke)
+            lock (_lock)
             {
                 // The interrupted request never reaches UploadPartCallback, so its slot is
                 // released here.
@@ -395,7 +395,7 @@ namespace Cloud.Aliyun
         {
             var request = new InitiateMultipartUploadRequest(bucketName, objectName);
 
-            return _aLiYunClient.InitiateMultipartUpload(request).UploadId;
+            return _aliyunClient.InitiateMultipartUpload(request).UploadId;
         }
         /// <summary>
         /// 阿里上传块回调方法
@@ -403,7 +403,7 @@ namespace Cloud.Aliyun
         /// <param name="ar">回调参数</param>
         private void UploadPartCallback(IAsyncResult ar)
         {
-            lock (_locke)
+            lock (_lock)
             {
                 // The slot is released before EndUploadPart, so a failed part still frees its slot
                 // even though the exception is swallowed below.
@@ -412,7 +412,7 @@ namespace Cloud.Aliyun
 
             try
             {
-                UploadPartResult uploadResult = _aLiYunClient.EndUploadPart(ar);
+                UploadPartResult uploadResult = _aliyunClient.EndUploadPart(ar);
 
                 UploadPartContextWrapper ctx = (UploadPartContextWrapper)ar.AsyncState;
                 ctx.PartStream.Close(); // 关闭文件
@@ -440,7 +440,7 @@ namespace Cloud.Aliyun
                     partETags.Add(new PartETag(ctx.PartNumber, uploadResult.ETag));
                     uploadPartCtx.CompletedParts += 1;
                     _isNetworkInterrupt = false;
-                    // This list drives FindMinUploadFialPart in the main loop.
+                    // This list drives FindMinUploadFailPart in the main loop.
                     _uploadSuccessList = partETags.Select(eTag => eTag.PartNumber).ToList();
                     if (OnUploadProcess != null) OnUploadProcess.Invoke(Math.Round(uploadPartCtx.CompletedParts * 1.0 / uploadPartCtx.TotalParts * 100, 2), PartSize * uploadPartCtx.CompletedParts);
                     // Runs under SyncLock, so exactly one callback, the one that completes the
@@ -462,7 +462,7 @@ namespace Cloud.Aliyun
                                     completeMultipartUploadRequest.PartETags.Add(partETag);
                                 }
 
-                                _aLiYunClient.CompleteMultipartUpload(completeMultipartUploadRequest);
+                                _aliyunClient.CompleteMultipartUpload(completeMultipartUploadRequest);
                                 _isUploadSuccess = true;
                                 break;
                             }
@@ -502,7 +502,7 @@ namespace Cloud.Aliyun
         /// </summary>
         /// <param name="sourceList">上传成功的块集合</param>
         /// <returns></returns>
-        private int FindMinUploadFialPart(List<int> sourceList)
+        private int FindMinUploadFailPart(List<int> sourceList)
         {
             // Works on 1-based part numbers and returns the 0-based index of the first gap.
             // Example: {1,2,4} gives 2, meaning part 3; {1,2,3} gives 3, the index after the last.
@@ -601,7 +601,7 @@ namespace Cloud.Aliyun
             {
                 var listPartRequest = new ListPartsRequest(_aliParam.BucketName, serverFileName, _uploadId);
 
-                PartListing listResult = _aLiYunClient.ListParts(listPartRequest);
+                PartListing listResult = _aliyunClient.ListParts(listPartRequest);
 
                 // An ID mismatch leaves the context empty, so every part is uploaded again.
                 if (listResult.UploadId != _uploadId)
@@ -731,7 +731,7 @@ namespace Cloud.Aliyun
             try
             {
                 var request = new AbortMultipartUploadRequest(_aliParam.BucketName, key, uploadId);
-                _aLiYunClient.AbortMultipartUpload(request);
+                _aliyunClient.AbortMultipartUpload(request);
                 _uploadId = string.Empty;
             }
             catch (Exception)
@@ -773,7 +773,7 @@ namespace Cloud.Aliyun
                         Prefix = prefix
                     };
 
-                    result = _aLiYunClient.ListObjects(listObjectsRequest);
+                    result = _aliyunClient.ListObjects(listObjectsRequest);
                     if (result.ObjectSummaries.Count() != 0)
                     {
                         foreach (var summary in result.ObjectSummaries)
@@ -814,17 +814,17 @@ namespace Cloud.Aliyun
         {
             try
             {
-                _aLiYunClient.DeleteObject(_aliParam.BucketName, key);
+                _aliyunClient.DeleteObject(_aliParam.BucketName, key);
                 return new ApiResponse() { Status = ApiResponse.ExecuteStatus.Success, Message = string.Empty };
             }
             catch (OssException oe)
             {
-                var Res = new ApiResponse();
-                Res.Status = ApiResponse.ExecuteStatus.Error;
-                Res.Message = string.Format("Failed with error code:{0}; Error info:{1}. \nRequestId:{2}" +
+                var res = new ApiResponse();
+                res.Status = ApiResponse.ExecuteStatus.Error;
+                res.Message = string.Format("Failed with error code:{0}; Error info:{1}. \nRequestId:{2}" +
                     "\t HostId:{3}",
                          oe.ErrorCode, oe.Message, oe.RequestId, oe.HostId);
-                return Res;
+                return res;
             }
             catch (Exception e)
             {
@@ -845,16 +845,16 @@ namespace Cloud.Aliyun
                 // false requests a verbose response; per-key failures reported inside the result
                 // are not checked, so only thrown errors give an Error status.
                 DeleteObjectsRequest request = new DeleteObjectsRequest(_aliParam.BucketName, keys, false);
-                _aLiYunClient.DeleteObjects(request);
+                _aliyunClient.DeleteObjects(request);
                 return new ApiResponse() { Status = ApiResponse.ExecuteStatus.Success, Message = string.Empty };
             }
             catch (OssException oe)
             {
-                var Res = new ApiResponse();
-                Res.Status = ApiResponse.ExecuteStatus.Error;
-                Res.Message = string.Format("Failed with error code:{0}; Error info:{1}. \nRequestId:{2}\tHostId:{3}",
+                var res = new ApiResponse();
+                res.Status = ApiResponse.ExecuteStatus.Error;
+                res.Message = string.Format("Failed with error code:{0}; Error info:{1}. \nRequestId:{2}\tHostId:{3}",
                          oe.ErrorCode, oe.Message, oe.RequestId, oe.HostId);
-                return Res;
+                return res;
             }
             catch (Exception e)
             {

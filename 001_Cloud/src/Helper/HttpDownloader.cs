@@ -20,7 +20,7 @@ namespace Cloud.Helper
         /// <summary>
         /// 下载完成时触发的事件
         /// </summary>
-        public event DownloadCompletedEventHandler OnDownloadComplated;
+        public event DownloadCompletedEventHandler OnDownloadCompleted;
 
         /// <summary>
         /// 重新下载时触发的事件
@@ -35,7 +35,7 @@ namespace Cloud.Helper
         /// <summary>
         /// 下载完成时响应事件参数
         /// </summary>
-        private DownloadCompletedEventArgs complateArgs;
+        private DownloadCompletedEventArgs completedArgs;
 
         /// <summary>
         /// Replaced only through SetDownloadSetting; a null argument there keeps the current
@@ -60,7 +60,7 @@ namespace Cloud.Helper
         /// <param name="dwSetting">下载配置</param>
         public HttpDownloader(DownloadSetting dwSetting = null)
         {
-            complateArgs = new DownloadCompletedEventArgs();
+            completedArgs = new DownloadCompletedEventArgs();
             changeArgs = new DownloadProgressChangedEventArgs();
             if (dwSetting == null)
             {
@@ -80,8 +80,8 @@ namespace Cloud.Helper
             // response.
             buffer = null;
             downloadSetting = null;
-            complateArgs.Error = null;
-            complateArgs = null;
+            completedArgs.Error = null;
+            completedArgs = null;
             changeArgs = null;
         }
         /// <summary>
@@ -101,9 +101,9 @@ namespace Cloud.Helper
         /// <param name="args">具体事件参数</param>
         private void DoCompletedEvent(DownloadCompletedEventArgs args)
         {
-            if (OnDownloadComplated != null)
+            if (OnDownloadCompleted != null)
             {
-                OnDownloadComplated(this, args);
+                OnDownloadCompleted(this, args);
             }
         }
         /// <summary>
@@ -125,8 +125,8 @@ namespace Cloud.Helper
             // Clears the cancel flags and last error so a retry starts clean; CancelDownload sets
             // the same flags, so a cancel that lands just before this call is lost.
             changeArgs.Cancel = false;
-            complateArgs.Cancelled = false;
-            complateArgs.Error = null;
+            completedArgs.Cancelled = false;
+            completedArgs.Error = null;
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Cloud.Helper
                 request.ReadWriteTimeout = request.Timeout = 20 * 1000;
                 // A non-empty local file that already matches the remote size counts as finished
                 // without sending any request.
-                if (!(currentOffset == 0) && currentOffset == totalSize)
+                if (currentOffset != 0 && currentOffset == totalSize)
                 {
                     changeArgs.CurrentSize = changeArgs.TotalSize = totalSize;
                     return true;
@@ -237,11 +237,11 @@ namespace Cloud.Helper
                         {
                             buffer = new byte[downloadSetting.BufferSize];
                         }
-                        int lenght = stream.Read(buffer, 0, buffer.Length);
-                        while (lenght != 0)
+                        int length = stream.Read(buffer, 0, buffer.Length);
+                        while (length != 0)
                         {
-                            fileStream.Write(buffer, 0, lenght);
-                            currentOffset += lenght;
+                            fileStream.Write(buffer, 0, length);
+                            currentOffset += length;
                                 changeArgs.CurrentSize = currentOffset;
                                 DoProcessChangedEvent(changeArgs);
                                 // A cancel returns false with Error unset; the caller sees
@@ -254,7 +254,7 @@ namespace Cloud.Helper
                             {
                                 buffer = new byte[downloadSetting.BufferSize];
                             }
-                            lenght = stream.Read(buffer, 0, buffer.Length);
+                            length = stream.Read(buffer, 0, buffer.Length);
                         }
                             changeArgs.CurrentSize = changeArgs.TotalSize;
                             DoProcessChangedEvent(changeArgs);
@@ -262,35 +262,35 @@ namespace Cloud.Helper
                     }
                     // The finished file's size on disk is the real success check; if it cannot be
                     // read, the progress counter is used instead.
-                    long localFileLenght = 0;
+                    long localFileLength = 0;
                     try
                     {
-                        localFileLenght = (new FileInfo(savePath)).Length;
+                        localFileLength = (new FileInfo(savePath)).Length;
                     }
                     catch (Exception)
                     {
-                        localFileLenght = changeArgs.CurrentSize;
+                        localFileLength = changeArgs.CurrentSize;
                     }
                     // Example: totalSize 1048576 with 1040000 bytes on disk records an error,
                     // which makes the caller retry from 1040000. A size the server did not give
                     // (0 or -1) is not checked.
-                    if (totalSize > 0 && totalSize != localFileLenght)
+                    if (totalSize > 0 && totalSize != localFileLength)
                     {
-                        complateArgs.Error = new Exception(string.Format("远程文件字节:[{0}]与本地文件字节:[{1}]不一致", totalSize, localFileLenght));
+                        completedArgs.Error = new Exception(string.Format("远程文件字节:[{0}]与本地文件字节:[{1}]不一致", totalSize, localFileLength));
                     }
                 }
             }
             catch (IOException ex)
             {
-                complateArgs.Error = ex;
+                completedArgs.Error = ex;
             }
             catch (WebException ex)
             {
-                complateArgs.Error = ex;
+                completedArgs.Error = ex;
             }
             catch (Exception ex)
             {
-                complateArgs.Error = ex;
+                completedArgs.Error = ex;
             }
             finally
             {
@@ -302,9 +302,9 @@ namespace Cloud.Helper
                     fileStream = null;
                 }
             }
-            // Errors are kept in complateArgs rather than thrown, so the public overload can retry
+            // Errors are kept in completedArgs rather than thrown, so the public overload can retry
             // and read the last failure from the completion event.
-            return (complateArgs.Error == null);
+            return (completedArgs.Error == null);
         }
 
         /// <summary>
@@ -329,8 +329,8 @@ namespace Cloud.Helper
             }
             catch (Exception ex)
             {
-                complateArgs.Error = ex;
-                DoCompletedEvent(complateArgs);
+                completedArgs.Error = ex;
+                DoCompletedEvent(completedArgs);
                 return flag;
             }
             // A missing or zero size is fetched with HEAD; if the server does not return 200, the
@@ -344,8 +344,8 @@ namespace Cloud.Helper
                 catch (Exception ex)
                 {
                     Console.WriteLine("获取远程服务器字节数失败 {0}", ex.Message);
-                    complateArgs.Error = ex;
-                    DoCompletedEvent(complateArgs);
+                    completedArgs.Error = ex;
+                    DoCompletedEvent(completedArgs);
                     return flag;
                 }
             }
@@ -373,19 +373,19 @@ namespace Cloud.Helper
 
                 flag = DownloadFile(url, savePath, currentLength, totalSize.Value);
 
-                if (flag || complateArgs.Cancelled)
+                if (flag || completedArgs.Cancelled)
                 {
                     break;
                 }
                 else if (i != downloadSetting.TryCount)
                 {             
                     // Reports the number of the attempt about to run, starting at 2.
-                    complateArgs.TryCount = i + 1;
-                    DoReDownloadEvent(complateArgs);
+                    completedArgs.TryCount = i + 1;
+                    DoReDownloadEvent(completedArgs);
                     // Handlers of OnReDownload, or another thread during the sleep, may call
                     // CancelDownload; the flag is checked after the pause.
                     Thread.Sleep(downloadSetting.SleepTime);
-                    if (complateArgs.Cancelled)
+                    if (completedArgs.Cancelled)
                     {
                         break;
                     }
@@ -394,14 +394,14 @@ namespace Cloud.Helper
                         ArgsInit();     
                     }                  
                 }
-                if (complateArgs.Cancelled)
+                if (completedArgs.Cancelled)
                 {
                     break;
                 }
             }
             // The completion event fires exactly once per call on every path that gets this far,
             // carrying the last error, if any.
-            DoCompletedEvent(complateArgs);
+            DoCompletedEvent(completedArgs);
             return flag;
         }
         /// <summary>
@@ -412,7 +412,7 @@ namespace Cloud.Helper
             // Only sets flags: the copy loop checks Cancel after each buffer, and the retry loop
             // checks Cancelled between attempts.
             changeArgs.Cancel = true;
-            complateArgs.Cancelled = true;
+            completedArgs.Cancelled = true;
         }
 
         /// <summary>

@@ -32,11 +32,11 @@ namespace Cloud.Txyun
             else
             {
                 cosCloud = new CosCloud(txParam.AppId, txParam.SecretID, txParam.SecretKey, 60,
-                 (percentComplate, currentOffset) =>
+                 (percentComplete, currentOffset) =>
                  {
                      if (this.OnUploadProcess != null)
                      {
-                         OnUploadProcess(percentComplate, currentOffset);
+                         OnUploadProcess(percentComplete, currentOffset);
                      }
                  },
                  (currentSize, retried) =>

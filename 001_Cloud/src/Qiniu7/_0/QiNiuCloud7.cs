@@ -1,5 +1,3 @@
-using Cloud.Qiniu7._0;
-
 using Newtonsoft.Json;
 
 using Qiniu.Common;
@@ -157,13 +155,13 @@ namespace Cloud.Qiniu7._0
 
             base.InitUploadSetting();
         }
-        private void OnUploadProgressChanged(string key, double percent, long currentOffent)
+        private void OnUploadProgressChanged(string key, double percent, long currentOffset)
         {
             if (OnUploadProcess != null)
             {
                 // The SDK reports a fraction, scaled here to a percentage, e.g. 0.4567 gives
                 // 45.67.
-                OnUploadProcess(Math.Round(percent * 100, 2), currentOffent);
+                OnUploadProcess(Math.Round(percent * 100, 2), currentOffset);
             }
         }
         private void OnReUpload(string key, double offset, int retried)

@@ -34,11 +34,11 @@ namespace Cloud.Txyun4._0
             else
             {
                 cosCloud = new CosCloud(txParam.UpHost, txParam.AppId, txParam.SecretID, txParam.SecretKey, 60,
-                 (percentComplate, currentOffset) =>
+                 (percentComplete, currentOffset) =>
                  {
                      if (this.OnUploadProcess != null)
                      {
-                         OnUploadProcess(percentComplate, currentOffset);
+                         OnUploadProcess(percentComplete, currentOffset);
                      }
                  },
                  (currentSize, retried) =>
@@ -71,11 +71,11 @@ namespace Cloud.Txyun4._0
             else
             {
                 cosCloud = new CosCloud(txParam.UpHost, txParam.AppId, txParam.SecretID, txParam.SecretKey, 60,
-                 (percentComplate, currentOffset) =>
+                 (percentComplete, currentOffset) =>
                  {
                      if (this.OnUploadProcess != null)
                      {
-                         OnUploadProcess(percentComplate, currentOffset);
+                         OnUploadProcess(percentComplete, currentOffset);
                      }
                  },
                  (currentSize, retried) =>
