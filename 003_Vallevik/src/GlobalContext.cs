@@ -102,7 +102,7 @@ namespace Vallevik
             Messenger.Default.Send(string.Empty, "logout");
         }
 
-        public string TempDiretory
+        public string TempDirectory
         {
             get { return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Vallevik")).FullName; }
         }

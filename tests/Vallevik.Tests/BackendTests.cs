@@ -174,11 +174,11 @@ namespace Vallevik.Tests
             Assert.Equal(40m, created.Result.OrderTotal);
             Assert.NotNull(created.Result.Message.Guid);
 
-            var uploading = OrderService.SerachOrder(0, "婚纱", "", "", 0, 10, photographer).Result;
+            var uploading = OrderService.SearchOrder(0, "婚纱", "", "", 0, 10, photographer).Result;
             var listed = Assert.Single(uploading.Items);
             Assert.Equal(created.Result.OrderGuid, listed.Guid);
             Assert.Equal(new[] { 1 }, listed.ButtonVisibility.Select(b => b.Id));
-            Assert.Empty(OrderService.SerachOrder(null, "", "", "", 0, 10, studio).Result.Items);
+            Assert.Empty(OrderService.SearchOrder(null, "", "", "", 0, 10, studio).Result.Items);
 
             var detail = OrderService.GetOrderDetail(listed.Guid, photographer).Result;
             Assert.Equal("肤色自然", detail.Remark);

@@ -50,7 +50,7 @@ namespace Vallevik.Tests
             return created;
         }
 
-        static Order Only(int? typeId, BasicParam user, string key) => OrderService.SerachOrder(typeId, key, "", "", 0, 10, user).Result.Items.SingleOrDefault();
+        static Order Only(int? typeId, BasicParam user, string key) => OrderService.SearchOrder(typeId, key, "", "", 0, 10, user).Result.Items.SingleOrDefault();
 
         [Fact]
         public void OrderGoesFromUploadToAcceptedToReturnedToDownloadedToCompleted()
@@ -110,12 +110,12 @@ namespace Vallevik.Tests
         {
             for (int i = 0; i < 12; i++) { BackendTests.NewOrder(photographer, studioId, "分页" + i); }
             var today = DateTime.Today.ToString("yyyy-MM-dd");
-            var page2 = OrderService.SerachOrder(null, "分页", today, today, 10, 10, photographer).Result;
+            var page2 = OrderService.SearchOrder(null, "分页", today, today, 10, 10, photographer).Result;
             Assert.Equal(12, page2.TotalCount);
             Assert.Equal(2, page2.Items.Count);
             var tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
-            Assert.Equal(0, OrderService.SerachOrder(null, "分页", tomorrow, tomorrow, 0, 10, photographer).Result.TotalCount);
-            Assert.Equal(0, OrderService.SerachOrder(null, "分页", "", "", 0, 10, studio).Result.TotalCount);
+            Assert.Equal(0, OrderService.SearchOrder(null, "分页", tomorrow, tomorrow, 0, 10, photographer).Result.TotalCount);
+            Assert.Equal(0, OrderService.SearchOrder(null, "分页", "", "", 0, 10, studio).Result.TotalCount);
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace Vallevik.Tests
             var redispatched = Only(6, studio, "退回重派");
             Assert.Equal(OrderStatus.服务中, redispatched.OrderStatus);
             Assert.Equal(1, redispatched.PhotoCount);
-            Assert.Equal(OrderStatus.撤回, OrderService.SerachOrder(null, "退回", "", "", 0, 10, photographer).Result.Items.Single(o => o.Guid == created.OrderGuid).OrderStatus);
+            Assert.Equal(OrderStatus.撤回, OrderService.SearchOrder(null, "退回", "", "", 0, 10, photographer).Result.Items.Single(o => o.Guid == created.OrderGuid).OrderStatus);
         }
 
         /// <summary>An order whose results the studio has sent back (sub-status 50).</summary>
@@ -157,7 +157,7 @@ namespace Vallevik.Tests
             var files = new ViewModel.FileListViewModel();
             files.Init(folder.ChildList, "完成件");
             var marked = folder.ChildList.OfType<Model.FileModel.FileTask>().First();
-            marked.ImageTage = new Model.FileModel.ImageTag();
+            marked.ImageTag = new Model.FileModel.ImageTag();
             Assert.Equal(RepairStatus.返修中, marked.RepairStatus);
 
             var stored = CloudSdk.LocalObjectStore.ObjectPath(VallevikServer.BackendServer.Bucket, "CKP-repair.jpg");

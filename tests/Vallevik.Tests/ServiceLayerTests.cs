@@ -135,7 +135,7 @@ namespace Vallevik.Tests
             // 打开工作目录 leaves a folder that is gone alone.
             GlobalContext.Current.UserConfig = userAgain;
             userAgain.OrderFileRootPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vallevik-gone-" + Guid.NewGuid().ToString("N"));
-            new ViewModel.UserPages.SystemSettingPageViewModel().OpenWorDirCommand.Execute(null);
+            new ViewModel.UserPages.SystemSettingPageViewModel().OpenWorkDirCommand.Execute(null);
         }
     }
 }

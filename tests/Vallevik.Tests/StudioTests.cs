@@ -115,7 +115,7 @@ namespace Vallevik.Tests
             GlobalContext.Current.UserConfig = ConfigModel.Load(phone);
             var me = GlobalContext.Current.BasicParam;
 
-            var recommended = PhotoStudioService.GetRecommandStudio("推荐", 1, 20, 2, 0, 6, me).Result;
+            var recommended = PhotoStudioService.GetRecommendStudio("推荐", 1, 20, 2, 0, 6, me).Result;
             var chosen = Assert.Single(recommended.Items);
             var reference = UploadPhoto(StorageFileType.Order);
             var order = new CreateOrder { name = "有要求的订单", timeRequireId = 3, studioId = chosen.Id, price = 20, quantity = 2, photoTypeId = 1, remark = "请注意肤色" };
@@ -138,7 +138,7 @@ namespace Vallevik.Tests
             Assert.Equal((double)created.OrderTotal, dialog.BudgetPrice);
             Assert.True(TransferTests.Run(new Job(new VallevikFolder(TransferTests.NewFolder(1000, 2000)), order.name, created.OrderGuid, created.Message.Guid, created.Message.Title, StorageType.Upload)));
 
-            var listed = OrderService.SerachOrder(null, "有要求", "", "", 0, 10, me).Result.Items.Single();
+            var listed = OrderService.SearchOrder(null, "有要求", "", "", 0, 10, me).Result.Items.Single();
             Assert.Equal(2, listed.PhotoCount);
             var detail = OrderService.GetOrderDetail(created.OrderGuid, me).Result;
             Assert.Equal("液化", detail.ProcessRequire.Single().ProcessRequireName);

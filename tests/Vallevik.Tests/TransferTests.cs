@@ -92,7 +92,7 @@ namespace Vallevik.Tests
             var data = (OrderFileMessage)message.DataObject;
             Assert.Equal(2, data.FileCount);
             Assert.Equal(7000, data.Size);
-            Assert.Equal(OrderStatus.服务中, OrderService.SerachOrder(null, "传输", "", "", 0, 10, GlobalContext.Current.BasicParam).Result.Items.Single().OrderStatus);
+            Assert.Equal(OrderStatus.服务中, OrderService.SearchOrder(null, "传输", "", "", 0, 10, GlobalContext.Current.BasicParam).Result.Items.Single().OrderStatus);
         }
 
         [Fact]
@@ -242,7 +242,7 @@ namespace Vallevik.Tests
             {
                 Name = "1.jpg",
                 Url = url,
-                FullPath = Path.Combine(GlobalContext.Current.TempDiretory, Helper.StringHelper.HashQiniuUrl(url)) + ".jpg"
+                FullPath = Path.Combine(GlobalContext.Current.TempDirectory, Helper.StringHelper.HashQiniuUrl(url)) + ".jpg"
             };
             preview.InitCloud(Cloud.CloudConstcs.QINIU_CODE, null, GlobalContext.Current.QiniuInfo.Domain, Cloud.Enums.LoadEnum.LoadDwConfig);
             Assert.True(preview.Download());

@@ -25,11 +25,11 @@ namespace Vallevik.Behaviors
         /// <summary>
         /// This list is shared by every instance, so all attached controls form one tab sequence.
         /// </summary>
-        private static IList<Control> FoucsList;
+        private static IList<Control> FocusList;
 
         static TabIndexBehavior()
         {
-            FoucsList = new List<Control>();
+            FocusList = new List<Control>();
         }
 
 
@@ -42,9 +42,9 @@ namespace Vallevik.Behaviors
         {
             get
             {
-                if (FoucsList.Count() != 0)
+                if (FocusList.Count() != 0)
                 {
-                    return FoucsList.Max(c => Convert.ToInt32(c.Tag));
+                    return FocusList.Max(c => Convert.ToInt32(c.Tag));
                 }
                 return 0;
             }
@@ -61,20 +61,20 @@ namespace Vallevik.Behaviors
             // listed. Their KeyDown handlers stay attached.
             if (displayIndexList == null)
             {
-                while (FoucsList.Count() > 0)
+                while (FocusList.Count() > 0)
                 {
-                    FoucsList.Remove(FoucsList[0]);
+                    FocusList.Remove(FocusList[0]);
                 }
             }
             else
             {
-                List<Control> list = FoucsList.Where(c => displayIndexList.Contains(Convert.ToInt32(c.Tag))).ToList();
+                List<Control> list = FocusList.Where(c => displayIndexList.Contains(Convert.ToInt32(c.Tag))).ToList();
 
                 if (list != null && list.Count() > 0)
                 {
                     while (list.Count() > 0)
                     {
-                        FoucsList.Remove(list[0]);
+                        FocusList.Remove(list[0]);
                         list.Remove(list[0]);
                     }
                 }
@@ -95,7 +95,7 @@ namespace Vallevik.Behaviors
             }
             // Tag holds the index, and lookups convert it back with Convert.ToInt32.
             AssociatedObject.Tag = DisplayPlayIndex;
-            FoucsList.Add(AssociatedObject);
+            FocusList.Add(AssociatedObject);
             AssociatedObject.KeyDown += new KeyEventHandler(AssociatedObject_KeyDown);
 
             base.OnAttached();
@@ -104,7 +104,7 @@ namespace Vallevik.Behaviors
         protected override void OnDetaching()
         {
             AssociatedObject.KeyDown -= new KeyEventHandler(AssociatedObject_KeyDown);
-            FoucsList.Remove(AssociatedObject);
+            FocusList.Remove(AssociatedObject);
             base.OnDetaching();
         }
 
@@ -117,7 +117,7 @@ namespace Vallevik.Behaviors
 
             var displayIndex = Convert.ToInt32(AssociatedObject.Tag);
             // If no control has the next index, nothing is done here.
-            var nextControl = FoucsList.FirstOrDefault(c => Convert.ToInt32(c.Tag) == displayIndex + 1);
+            var nextControl = FocusList.FirstOrDefault(c => Convert.ToInt32(c.Tag) == displayIndex + 1);
             if (nextControl == null)
             {
                 return;

@@ -37,9 +37,9 @@ namespace Vallevik.CalbeFen
         /// Setting DialogResult throws unless the window was opened with ShowDialog, so these
         /// buttons only work when opened through Show below.
         /// </summary>
-        private void Close(bool dialogReuslt)
+        private void Close(bool dialogResult)
         {
-            this.DialogResult= dialogReuslt;
+            this.DialogResult= dialogResult;
             this.Close();
         }
 

@@ -49,9 +49,9 @@ namespace Vallevik.CalbeFen
             Close(true);
         }
 
-        private void Close(bool dialogReuslt)
+        private void Close(bool dialogResult)
         {
-            this.DialogResult = dialogReuslt;
+            this.DialogResult = dialogResult;
             this.Close();
         }
 

@@ -16,7 +16,7 @@ namespace Vallevik.CalbeFen
         {
             InitializeComponent();
             this.txtPrice.Text = budgetPrice.ToString();
-            this.txtStuidoName.Text = studioName;
+            this.txtStudioName.Text = studioName;
             this.txtTimeRequire.Text = timeRequire;
             this.txtPhotoCount.Text = photoCount.ToString();            
         }

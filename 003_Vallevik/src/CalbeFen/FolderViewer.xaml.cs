@@ -123,7 +123,7 @@ namespace Vallevik.CalbeFen
         private void BtnRemoveFile_Click(object sender, RoutedEventArgs e)
         {
             var ff = (sender as SJButton).DataContext as StorageFileInfo;
-            CurrentLevelFolder.RrmoveFile(ff);
+            CurrentLevelFolder.RemoveFile(ff);
             refreshDragTip();
         }
 
@@ -149,7 +149,7 @@ namespace Vallevik.CalbeFen
                 {
                     url = ff.Url.Substring(0, idx);
                 }
-                var tempPath = System.IO.Path.Combine(GlobalContext.Current.TempDiretory, StringHelper.HashQiniuUrl(url)) + ff.Extension;
+                var tempPath = System.IO.Path.Combine(GlobalContext.Current.TempDirectory, StringHelper.HashQiniuUrl(url)) + ff.Extension;
                 FileTask fileTask = new FileTask
                 {
                     ThumbNailUrl = ff.Thumbnail,

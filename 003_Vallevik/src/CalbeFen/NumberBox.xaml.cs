@@ -65,17 +65,17 @@ namespace Vallevik.CalbeFen
         /// <summary>
         /// Amount each button press adds or subtracts.
         /// </summary>
-        public static readonly DependencyProperty SetpProperty = DependencyProperty.Register("Setp", typeof(double), typeof(NumberBox), new PropertyMetadata(0.5));
+        public static readonly DependencyProperty StepProperty = DependencyProperty.Register("Step", typeof(double), typeof(NumberBox), new PropertyMetadata(0.5));
 
-        public double Setp
+        public double Step
         {
             get
             {
-                return Convert.ToDouble(GetValue(SetpProperty));
+                return Convert.ToDouble(GetValue(StepProperty));
             }
             set
             {
-                SetValue(SetpProperty, value);
+                SetValue(StepProperty, value);
             }
         }
         /// <summary>
@@ -104,7 +104,7 @@ namespace Vallevik.CalbeFen
         private void btn_sub_Click(object sender, RoutedEventArgs e)
         {
             // A step past a bound lands on it: 0.2 minus the default 0.5 with MinNumber 0 gives 0.
-            Number -= Setp;
+            Number -= Step;
         }
         /// <summary>
         /// +
@@ -113,7 +113,7 @@ namespace Vallevik.CalbeFen
         /// <param name="e"></param>
         private void btn_add_Click(object sender, RoutedEventArgs e)
         {
-            Number += Setp;
+            Number += Step;
         }
     }
 }

@@ -119,7 +119,7 @@ namespace Vallevik.CalbeFen
             layout.Children.Add(gridBase);
             if (isTry)
             {
-                layout.Children.Add(CreateBoderLine(VerticalAlignment.Center, borderColor, borderMargin));
+                layout.Children.Add(CreateBorderLine(VerticalAlignment.Center, borderColor, borderMargin));
                 var gridTry = CreateStep("试修阶段", tag = 2);
                 stepList.Add(gridTry);
                 layout.Children.Add(gridTry);
@@ -127,7 +127,7 @@ namespace Vallevik.CalbeFen
 
             if (orderStatus == Model.Enums.OrderStatus.服务中 && orderSubStatus != Model.Enums.OrderSubStatus.待处理 || orderStatus == Model.Enums.OrderStatus.返修中 || orderStatus == Model.Enums.OrderStatus.完成)
             {
-                layout.Children.Add(CreateBoderLine(VerticalAlignment.Center, borderColor, borderMargin));
+                layout.Children.Add(CreateBorderLine(VerticalAlignment.Center, borderColor, borderMargin));
                 var gridService = CreateStep("服务阶段", tag = 3);
                 stepList.Add(gridService);
                 layout.Children.Add(gridService);
@@ -142,7 +142,7 @@ namespace Vallevik.CalbeFen
                     // repairIndexList maps a repair's tag to its zero-based round. For example,
                     // tags 4, 5 and 6 give rounds 0, 1 and 2.
                     repairIndexList.Add(tag);
-                    layout.Children.Add(CreateBoderLine(VerticalAlignment.Center, borderColor, borderMargin));
+                    layout.Children.Add(CreateBorderLine(VerticalAlignment.Center, borderColor, borderMargin));
                     var grid = CreateStep(repairNameList[i], tag);
                     stepList.Add(grid);
                     layout.Children.Add(grid);
@@ -160,7 +160,7 @@ namespace Vallevik.CalbeFen
                 // no repairs, completion gets 4.
                 tag += 1;
                 completedIndex = tag;
-                layout.Children.Add(CreateBoderLine(VerticalAlignment.Center, borderColor, borderMargin));
+                layout.Children.Add(CreateBorderLine(VerticalAlignment.Center, borderColor, borderMargin));
                 var gridCompleted = CreateStep("完成", tag);
                 stepList.Add(gridCompleted);
                 layout.Children.Add(gridCompleted);
@@ -212,7 +212,7 @@ namespace Vallevik.CalbeFen
             grid.Children.Add(text);
             // A tag makes the underline show only for the selected step. Connector lines pass -1
             // and stay visible.
-            grid.Children.Add(CreateBoderLine(VerticalAlignment.Bottom, bottomBorderColor, noMargin, grid.Width, tag));
+            grid.Children.Add(CreateBorderLine(VerticalAlignment.Bottom, bottomBorderColor, noMargin, grid.Width, tag));
             return grid;
         }
 
@@ -237,7 +237,7 @@ namespace Vallevik.CalbeFen
             StepIndex = tag;
         }
 
-        private Border CreateBoderLine(VerticalAlignment verticalAlignment, Brush borderColor, Thickness margin, double width = 50, int tag = -1)
+        private Border CreateBorderLine(VerticalAlignment verticalAlignment, Brush borderColor, Thickness margin, double width = 50, int tag = -1)
         {
             var border = new Border()
             {

@@ -46,7 +46,7 @@ namespace Vallevik.CalbeFen
             }
             else
             {
-                downlaodImage(data.PhotoUrl);
+                downloadImage(data.PhotoUrl);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Vallevik.CalbeFen
             }
         }
 
-        private void downlaodImage(String url)
+        private void downloadImage(String url)
         {
             downloader = new WebClient();
             downloader.DownloadFileCompleted += DownloadClient_DownloadFileCompleted;

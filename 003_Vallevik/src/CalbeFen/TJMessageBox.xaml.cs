@@ -41,12 +41,12 @@ namespace Vallevik.CalbeFen
         /// <summary>
         /// All buttons end here: close and cancel pass false, and only OK passes true.
         /// </summary>
-        private void Close(bool dialogReuslt)
+        private void Close(bool dialogResult)
         {
             //IsDialog 为true说明是模态窗口，如果不为true说明是标准窗口
             if (IsDialog)
             {
-                this.DialogResult = dialogReuslt;
+                this.DialogResult = dialogResult;
             }
             Close();
         }

@@ -52,16 +52,16 @@ namespace Vallevik.Converter
         /// </summary>
         /// <param name="isFullImage">是否原图</param>
         /// <param name="folderDto">服务器文件夹数据传输对象</param>
-        /// <param name="partentFolder">父级文件夹</param>
+        /// <param name="parentFolder">父级文件夹</param>
         /// <param name="fbType">文件业务类型</param>
         /// <param name="workDicPath">文件在本地的保存地址</param>
         /// <param name="orderFolderName">订单在服务器的文件地址</param>
         public static FolderTask ConvertFolderDtoToLocalEntity(bool isFullImage, OrderFolderDto folderDto,
-            FolderTask partentFolder, FileBusinessType fbType, string workDicPath,string orderFolderName)
+            FolderTask parentFolder, FileBusinessType fbType, string workDicPath,string orderFolderName)
         {
             // The folder is created first so it can be passed as the parent of every child built
             // below.
-            FolderTask folderTask = new FolderTask(folderDto.name, folderDto.size, partentFolder, fbType);
+            FolderTask folderTask = new FolderTask(folderDto.name, folderDto.size, parentFolder, fbType);
 
             // Subfolders are added before images, so ChildList holds all folders first and then
             // all images.

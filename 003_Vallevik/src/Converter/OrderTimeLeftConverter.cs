@@ -17,25 +17,25 @@ namespace Vallevik.Converter
             // For example, -50 gives 超时2天2小时, 48 gives 2天, and 24 stays 24小时.
             int left = System.Convert.ToInt32(value);
 
-            string abnomal = "";
+            string abnormal = "";
 
             if (left < 0)
             {
-                abnomal = "超时";
+                abnormal = "超时";
             }
             left = Math.Abs(left);
 
             if (left <= 24)
             {
-                return String.Format("{0}{1}小时", abnomal, left);
+                return String.Format("{0}{1}小时", abnormal, left);
             }
 
             if (left % 24 == 0)
             {
-                return String.Format("{0}{1}天", abnomal, left / 24);
+                return String.Format("{0}{1}天", abnormal, left / 24);
             }
 
-            return String.Format("{0}{1}天{2}小时", abnomal, left / 24, left % 24);
+            return String.Format("{0}{1}天{2}小时", abnormal, left / 24, left % 24);
 
         }
 

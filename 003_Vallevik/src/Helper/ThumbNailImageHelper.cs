@@ -10,12 +10,12 @@ namespace Vallevik.Helper
         /// <summary>
         /// 创建缩略图
         /// </summary>
-        /// <param name="origianlImagePath">原始图片地址</param>
+        /// <param name="originalImagePath">原始图片地址</param>
         /// <param name="pixelWidth">缩略图宽度</param>
         /// <param name="savePath">缩略图的存储位置</param>
-        public static bool CreateThumbnailImage(string origianlImagePath, string savePath, int pixelWidth)
+        public static bool CreateThumbnailImage(string originalImagePath, string savePath, int pixelWidth)
         {
-            if (string.IsNullOrEmpty(origianlImagePath) || !File.Exists(origianlImagePath))
+            if (string.IsNullOrEmpty(originalImagePath) || !File.Exists(originalImagePath))
                 return false;
             try
             {
@@ -28,7 +28,7 @@ namespace Vallevik.Helper
                 {
                     File.Delete(savePath);
                 }
-                var btImage = File.ReadAllBytes(origianlImagePath);
+                var btImage = File.ReadAllBytes(originalImagePath);
 
                 BitmapImage image1 = new BitmapImage();
                 image1.CacheOption = BitmapCacheOption.OnLoad;

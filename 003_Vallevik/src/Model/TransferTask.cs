@@ -146,7 +146,7 @@ namespace Vallevik.Model
         /// <summary>
         /// 正在取消上传
         /// </summary>
-        public bool IsCanceing { get; set; }
+        public bool IsCanceling { get; set; }
 
         /// <summary>
         /// Example: 512 of 2048 bytes gives 25.00. A totalBytes of 0 gives NaN or infinity, not an
@@ -209,9 +209,9 @@ namespace Vallevik.Model
 
         void _job_OnJobOneFileSuccess(Job sender, IStorageTask task)
         {
-            if (this.OnJobOnFileSeccess != null)
+            if (this.OnJobOnFileSuccess != null)
             {
-                this.OnJobOnFileSeccess(this, sender, task);
+                this.OnJobOnFileSuccess(this, sender, task);
             }
         }
 
@@ -221,7 +221,7 @@ namespace Vallevik.Model
         /// </summary>
         public Action<TransferTask, Job> OnJobSuccess { get; set; }
 
-        public Action<TransferTask, Job, IStorageTask> OnJobOnFileSeccess { get; set; }
+        public Action<TransferTask, Job, IStorageTask> OnJobOnFileSuccess { get; set; }
 
         public Action<TransferTask, Job, string> OnJobFault { get; set; }
 

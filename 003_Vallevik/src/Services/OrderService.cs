@@ -50,7 +50,7 @@ namespace Vallevik.Services
         /// <summary>
         /// Orders of a status menu (null for all), by key and dates ("yyyy-MM-dd" or empty).
         /// </summary>
-        public static ApiResponse<OrderResponse> SerachOrder(int? typeId, string key, string begin, string end, int skipCount, int maxResultCount, BasicParam basicParam)
+        public static ApiResponse<OrderResponse> SearchOrder(int? typeId, string key, string begin, string end, int skipCount, int maxResultCount, BasicParam basicParam)
         {
             return HttpService.GetResponse<OrderResponse>(Path + "SerachOrder", new
             {

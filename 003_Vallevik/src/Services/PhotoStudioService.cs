@@ -82,7 +82,7 @@ namespace Vallevik.Services
             return HttpService.GetBoolResponse("/api/services/app/studio/Withdrawal", new { Amount = amount, Sms = smsCode }, basicParam);
         }
 
-        public static ApiResponse<RecommendStudio> GetRecommandStudio(
+        public static ApiResponse<RecommendStudio> GetRecommendStudio(
             string name, int photoTypeId, int price, int photoCount, int skipCount, int pageSize, BasicParam basicParam)
         {
             // Price and PhotoCount are whole numbers here; SkipCount and MaxResultCount page the

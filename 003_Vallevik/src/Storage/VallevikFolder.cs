@@ -228,7 +228,7 @@ namespace Vallevik.Storage
             RefreshSize();
         }
 
-        public void RrmoveFile(StorageFileInfo file)
+        public void RemoveFile(StorageFileInfo file)
         {
             this.Files.Remove(file);
             RefreshSize();

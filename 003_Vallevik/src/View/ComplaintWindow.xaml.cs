@@ -51,8 +51,8 @@ namespace Vallevik.View
                 orderGuid = orderGuid,
                 maxRefoundMoney = maxRefoundMoney
             };
-            bool? reuslt = window.ShowDialog();
-            if (reuslt == true)
+            bool? result = window.ShowDialog();
+            if (result == true)
                 return window.complaintInfo;
             return null;
         }
@@ -204,9 +204,9 @@ namespace Vallevik.View
             Close(true);
         }
 
-        void Close(bool dialogReuslt)
+        void Close(bool dialogResult)
         {
-            this.DialogResult = dialogReuslt;
+            this.DialogResult = dialogResult;
             this.Close();
         }
 

@@ -313,12 +313,12 @@ namespace Vallevik.View
             userAgreement.ShowDialog();
         }
 
-        private void btn_verfy_Click(object sender, RoutedEventArgs e)
+        private void btn_verify_Click(object sender, RoutedEventArgs e)
         {
             new AuthenticationWindow(2).ShowDialog(); //type 1 查看资质 2 提交资质
         }
 
-        private void BtnShowVerfy_Click(object sender, RoutedEventArgs e)
+        private void BtnShowVerify_Click(object sender, RoutedEventArgs e)
         {
             new AuthenticationWindow(1).ShowDialog(); //type 1 查看资质 2 提交资质
         }

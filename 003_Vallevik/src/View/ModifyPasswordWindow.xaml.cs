@@ -25,15 +25,15 @@ namespace Vallevik.View
         /// Re-entry guard: set once validation passes and cleared only in the dispatcher callback,
         /// so repeated clicks while the service call is pending are ignored.
         /// </summary>
-        bool runing = false;
+        bool running = false;
         private void BtnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (runing)
+            if (running)
                 return;
 
             var oldPassword = this.txtOldPassword.Password;
             var newPassword = this.txtNewPassword.Password;
-            var renewPassword = this.txtNewPasswardConfirm.Password;
+            var renewPassword = this.txtNewPasswordConfirm.Password;
 
             // Clears any earlier message so only the first failing check below is shown.
             txtError.Text = "";
@@ -62,7 +62,7 @@ namespace Vallevik.View
             }
 
 
-            runing = true;
+            running = true;
 
             // The service call runs off the UI thread so the dialog stays responsive; all control
             // access afterwards must go back through the dispatcher.
@@ -85,7 +85,7 @@ namespace Vallevik.View
 
                         // Cleared on both success and failure, so after an error the user can
                         // correct the input and press OK again.
-                        runing = false;
+                        running = false;
                     }));
 
             });

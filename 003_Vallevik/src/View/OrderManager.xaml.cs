@@ -57,7 +57,7 @@ namespace Vallevik.View
             {
                 s++;
                 int width = s * 80 + ((s + 1) * 10);
-                grid_opeationColumn.Width = new GridLength(width);
+                grid_operationColumn.Width = new GridLength(width);
             });
             
         }

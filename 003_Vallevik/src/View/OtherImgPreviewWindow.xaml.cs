@@ -43,14 +43,14 @@ namespace Vallevik.View
             });
             Messenger.Default.Register<object>(this, "initOtherTransform", p =>
             {
-                InitPriviewTransform();
+                InitPreviewTransform();
             });
 
         }
 
 
 
-        private void InitPriviewTransform()
+        private void InitPreviewTransform()
         {
             // Invoke runs synchronously on the UI thread, so this is usable from Messenger
             // callbacks on any thread.
@@ -109,7 +109,7 @@ namespace Vallevik.View
 
         private void btn_11size_Click(object sender, RoutedEventArgs e)
         {
-            InitPriviewTransform();
+            InitPreviewTransform();
         }
 
         private void btn_zoomIn_Click(object sender, RoutedEventArgs e)

@@ -116,9 +116,9 @@ namespace Vallevik.View
             });
         }
 
-        private void Close(bool dialogReuslt)
+        private void Close(bool dialogResult)
         {
-            this.DialogResult = dialogReuslt;
+            this.DialogResult = dialogResult;
             this.Close();
         }
 

@@ -137,7 +137,7 @@ namespace Vallevik.View
             //初始化图片转换组件
             Messenger.Default.Register<object>(this, "initTransform", (p) =>
                 {
-                    InitPriviewTransform();
+                    InitPreviewTransform();
                 });
 
             //绘制图形
@@ -258,7 +258,7 @@ namespace Vallevik.View
         /// <summary>
         /// 初始化预览图缩放
         /// </summary>
-        private void InitPriviewTransform()
+        private void InitPreviewTransform()
         {
             // Invoke runs synchronously, so the transform is already reset when this returns, even
             // when the caller is on another thread.
@@ -383,7 +383,7 @@ namespace Vallevik.View
         #region 按钮事件
         private void btn_11size_Click(object sender, RoutedEventArgs e)
         {
-            InitPriviewTransform();
+            InitPreviewTransform();
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Vallevik.ViewModel
         protected override void Load()
         {
             base.Load();
-            CertificatFailReason = null;
+            CertificateFailReason = null;
             IsExecuting = true;
             ViewAuthenticationOk = false;
             Task.Factory.StartNew(() =>
@@ -108,7 +108,7 @@ namespace Vallevik.ViewModel
                     StringApiResponse auditResponse = SystemConfigService.GetUnAuditInfo(GlobalContext.Current.BasicParam);
                     tmpFailReason += auditResponse.Result;
                     tmpFailReason += "。 ";
-                    CertificatFailReason = tmpFailReason;
+                    CertificateFailReason = tmpFailReason;
                 }
                 else if (info.CertifiedStauts == CertifiedStauts.已认证 && ViewType == 1)
                 {
@@ -433,17 +433,17 @@ namespace Vallevik.ViewModel
             }
         }
 
-        private string certificatFailReason;
+        private string certificateFailReason;
         /// <summary>
         /// 认证失败原因
         /// </summary>
-        public string CertificatFailReason
+        public string CertificateFailReason
         {
-            get { return certificatFailReason; }
+            get { return certificateFailReason; }
             set
             {
-                certificatFailReason = value;
-                RaisePropertyChanged("CertificatFailReason");
+                certificateFailReason = value;
+                RaisePropertyChanged("CertificateFailReason");
             }
         }
 
@@ -658,20 +658,20 @@ namespace Vallevik.ViewModel
         {
             #region 数据检查
             // The checks run in order and stop at the first failure. The message is shown through
-            // CertificatFailReason, the same field that shows a rejection reason.
+            // CertificateFailReason, the same field that shows a rejection reason.
             if (string.IsNullOrEmpty(Name))
             {
-                CertificatFailReason = "请输入名称";
+                CertificateFailReason = "请输入名称";
                 return;
             }
             if (SelectedProvince == null || SelectedCity == null)
             {
-                CertificatFailReason = "请选择地区";
+                CertificateFailReason = "请选择地区";
                 return;
             }
             if (string.IsNullOrEmpty(Address))
             {
-                CertificatFailReason = "请输入详细地址";
+                CertificateFailReason = "请输入详细地址";
                 return;
             }
             // Payment details and both ID card photos are required only when ClientType is 2.
@@ -679,17 +679,17 @@ namespace Vallevik.ViewModel
             {
                 if (string.IsNullOrEmpty(AlipayAccount))
                 {
-                    CertificatFailReason = "请输入支付宝账户";
+                    CertificateFailReason = "请输入支付宝账户";
                     return;
                 }
                 if (string.IsNullOrEmpty(AlipayName))
                 {
-                    CertificatFailReason = "请输入支付宝真实姓名";
+                    CertificateFailReason = "请输入支付宝真实姓名";
                     return;
                 }
                 if (IdCardAPhotoInfo.Id == 0 || IdCardBPhotoInfo.Id == 0)
                 {
-                    CertificatFailReason = "请上传完整的身份证照片";
+                    CertificateFailReason = "请上传完整的身份证照片";
                     return;
                 }
             }
@@ -697,17 +697,17 @@ namespace Vallevik.ViewModel
             // the properties.
             if (string.IsNullOrEmpty(legalPersonName))
             {
-                CertificatFailReason = "请输入负责人姓名";
+                CertificateFailReason = "请输入负责人姓名";
                 return;
             }
             if (string.IsNullOrEmpty(workPhoneNumber))
             {
-                CertificatFailReason = "请输入通知手机号码";
+                CertificateFailReason = "请输入通知手机号码";
                 return;
             }
             if (string.IsNullOrEmpty(workQQ))
             {
-                CertificatFailReason = "请输入QQ号码";
+                CertificateFailReason = "请输入QQ号码";
                 return;
             }
             #endregion

@@ -61,7 +61,7 @@ namespace Vallevik.ViewModel
             CollectStudioCommand = new RelayCommand<Studio>(s => Task.Factory.StartNew(() => PhotoStudioService.CollectStudio(s.Id, GlobalContext.Current.BasicParam)).ContinueWith(r => GetFavoriteStudio()));
             RemoveStudioCommand = new RelayCommand<Studio>(s => Task.Factory.StartNew(() => PhotoStudioService.RemoveStudio(s.Id, GlobalContext.Current.BasicParam)).ContinueWith(r => GetFavoriteStudio()));
             SearchStudioCommand = new RelayCommand(SearchStudio);
-            OnRecommendStuioIndexChangedCommand = new RelayCommand(SearchRecommandStudio);
+            OnRecommendStudioIndexChangedCommand = new RelayCommand(SearchRecommendStudio);
             OpenStudioCommand = new RelayCommand<Studio>(s => OpenStudio(s == null ? null : new StudioSimpleInfo { Id = s.Id, Name = s.Name }));
             ClearDemoPhotoCommand = new RelayCommand<PhotoDto>(ClearDemoPhoto);
             CreateTaskCommand = new RelayCommand(CreateTask);
@@ -602,13 +602,13 @@ namespace Vallevik.ViewModel
                         {
                             this.DesignRequireList.Add(dr);
                         }
-                        SelctedDefaultDesignRequire();
+                        SelectDefaultDesignRequire();
                     }), null);
                 });
             }
             else
             {
-                this.SelctedDefaultDesignRequire();
+                this.SelectDefaultDesignRequire();
             }
             if (this.TimeRequireList.Count == 0)
             {
@@ -640,13 +640,13 @@ namespace Vallevik.ViewModel
                             };
                             TimeRequireList.Add(dr);
                         }
-                        SelctedDefaultTimeRequire();
+                        SelectDefaultTimeRequire();
                     }), null);
                 });
             }
             else
             {
-                SelctedDefaultTimeRequire();
+                SelectDefaultTimeRequire();
             }
         }
 
@@ -758,12 +758,12 @@ namespace Vallevik.ViewModel
             }
         }
 
-        private void SelctedDefaultDesignRequire()
+        private void SelectDefaultDesignRequire()
         {
             // Tab indexes continue from the behavior's current index: each field first, then the
             // two requirement indexes. For example, from 10 with two fields the fields get 11 and
             // 12, DisplayIndex gets 13 and DisplayIndex2 gets 14.
-            var diplayIndex = Vallevik.Behaviors.TabIndexBehavior.CurrentIndex;
+            var displayIndex = Vallevik.Behaviors.TabIndexBehavior.CurrentIndex;
             foreach (var dr in DesignRequireList)
             {
                 // Quantities and field values are cleared on every opening, so nothing carries
@@ -781,10 +781,10 @@ namespace Vallevik.ViewModel
                         foreach (var field in dr.Fields)
                         {
                             field.Value = odr.Fields.FirstOrDefault(of => of.FieldId == field.Id).Value;
-                            field.DisplayIndex = ++diplayIndex;
+                            field.DisplayIndex = ++displayIndex;
                         }
-                        dr.DisplayIndex = ++diplayIndex;
-                        dr.DisplayIndex2 = ++diplayIndex;
+                        dr.DisplayIndex = ++displayIndex;
+                        dr.DisplayIndex2 = ++displayIndex;
                         dr.Quantity = odr.Quantity;
                         dr.Price = odr.Price;
                         this.DesignRequireInfoList.Add(dr);
@@ -793,7 +793,7 @@ namespace Vallevik.ViewModel
             }
         }
 
-        private void SelctedDefaultTimeRequire()
+        private void SelectDefaultTimeRequire()
         {
             foreach (var tr in this.TimeRequireList)
             {
@@ -869,7 +869,7 @@ namespace Vallevik.ViewModel
             dr.Price = dr.DefaultPrice; //设置价格
             DesignRequireInfoList.Add(dr);
 
-            // The same tab index numbering as SelctedDefaultDesignRequire is used.
+            // The same tab index numbering as SelectDefaultDesignRequire is used.
             var displayIndex = Vallevik.Behaviors.TabIndexBehavior.CurrentIndex;
             foreach (var field in dr.Fields)
             {
@@ -995,7 +995,7 @@ namespace Vallevik.ViewModel
 
         //一键找工作室操作
         public ICommand SelectStudioIndexCommand { get; set; }
-        public ICommand OnRecommendStuioIndexChangedCommand { get; set; }
+        public ICommand OnRecommendStudioIndexChangedCommand { get; set; }
         public ICommand OpenStudioCommand { get; set; }
         public ICommand CollectStudioCommand { get; set; }
         public ICommand RemoveStudioCommand { get; set; }
@@ -1008,16 +1008,16 @@ namespace Vallevik.ViewModel
         private void SearchStudio()
         {
             StudioPageIndex = 1;
-            SearchRecommandStudio();
+            SearchRecommendStudio();
         }
 
-        private void SearchRecommandStudio()
+        private void SearchRecommendStudio()
         {
             Task.Factory.StartNew<Vallevik.Model.ApiResponse<RecommendStudio>>(() =>
             {
                 // Paging is sent as an offset. For example, page 3 with 6 per page skips 12
                 // studios. The unit price is passed truncated to an int.
-                return PhotoStudioService.GetRecommandStudio(this.StudioKey, this.SelectedPhotoType.Id, (int)this.PhotoSinglePrice, this.FileCount, (StudioPageIndex - 1) * StudioPageSize, StudioPageSize, GlobalContext.Current.BasicParam);
+                return PhotoStudioService.GetRecommendStudio(this.StudioKey, this.SelectedPhotoType.Id, (int)this.PhotoSinglePrice, this.FileCount, (StudioPageIndex - 1) * StudioPageSize, StudioPageSize, GlobalContext.Current.BasicParam);
             }).ContinueWith(r => {
                 var response = r.Result;
                 // The count is reset before the result is checked, so a failed search shows 0

@@ -125,9 +125,9 @@ namespace Vallevik.ViewModel
                     {
                         folders.Push(((FolderTask)item).ChildList);
                     }
-                    else if (file.ImageTage != null)
+                    else if (file.ImageTag != null)
                     {
-                        items.Add(new BackRepairItemInput { originalImageId = file.PhotoId, mark = Newtonsoft.Json.JsonConvert.SerializeObject(file.ImageTage) });
+                        items.Add(new BackRepairItemInput { originalImageId = file.PhotoId, mark = Newtonsoft.Json.JsonConvert.SerializeObject(file.ImageTag) });
                     }
                 }
             }

@@ -24,7 +24,7 @@ namespace Vallevik.ViewModel
 		{
 			// Set before any login runs, so the busy indicator starts hidden; Login sets it true
 			// and each failure path sets it back to false.
-			IsLoging = false;
+			IsLoggingIn = false;
 			LoginCommand = new RelayCommand(Login, false);
 			ForgetPwdCommand = new RelayCommand(() => { Messenger.Default.Send(string.Empty, "openForgetPwdPage"); }, false);
 		}
@@ -51,12 +51,12 @@ namespace Vallevik.ViewModel
 
 		private bool isRememberPwd;
 		private bool isAutoLogin;
-		private bool isLoging;
+		private bool isLoggingIn;
 
-		public bool IsLoging
+		public bool IsLoggingIn
 		{
-			get { return isLoging; }
-			set { if (isLoging != value) { isLoging = value; RaisePropertyChanged("IsLoging"); } }
+			get { return isLoggingIn; }
+			set { if (isLoggingIn != value) { isLoggingIn = value; RaisePropertyChanged("IsLoggingIn"); } }
 		}
 
 		
@@ -156,7 +156,7 @@ namespace Vallevik.ViewModel
 		private static bool autoLoginTried;
 		/// <summary>
 		/// Runs the login chain on a worker thread: sign in, then profile, then Qiniu info, then
-		/// save settings. The first failure shows its error, clears IsLoging and stops, so later
+		/// save settings. The first failure shows its error, clears IsLoggingIn and stops, so later
 		/// steps never run with partial state.
 		/// </summary>
 		void Login()
@@ -170,7 +170,7 @@ namespace Vallevik.ViewModel
 				return;
 			}
 			Message = string.Empty;
-			IsLoging = true;
+			IsLoggingIn = true;
 			Task.Factory.StartNew(() =>
 			{
 				Thread.Sleep(1000);
@@ -178,7 +178,7 @@ namespace Vallevik.ViewModel
 				if (!loginResponse.Success)
 				{
 					Message = loginResponse.Error.Message;
-					IsLoging = false;
+					IsLoggingIn = false;
 					return;
 				}
 				GlobalContext.Current.UserConfig = ConfigModel.Load(UserName);
@@ -200,7 +200,7 @@ namespace Vallevik.ViewModel
 				if (!response.Success)
 				{
 					Message = response.Error.Message;
-					IsLoging = false;
+					IsLoggingIn = false;
 					return;
 				}
 				GlobalContext.Current.CustomerInfo = response.Result;
@@ -208,7 +208,7 @@ namespace Vallevik.ViewModel
 				if (!QiniuResponse.Success)
 				{
 					Message = QiniuResponse.Error.Message;
-					IsLoging = false;
+					IsLoggingIn = false;
 					return;
 				}
 				GlobalContext.Current.QiniuInfo = QiniuResponse.Result;

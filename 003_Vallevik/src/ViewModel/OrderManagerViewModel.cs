@@ -449,7 +449,7 @@ namespace Vallevik.ViewModel
             // Page index is 1-based, so the offset is (PageIndex - 1) * PageSize; with PageIndex 3
             // and PageSize 10 the request skips 20 rows and asks for 10. Dates go out as whole
             // days, so any time of day on BeginTime and EndTime is dropped.
-            var response = OrderService.SerachOrder(SelectedMenu.TypeId, SearchKey, BeginTime.ToString("yyyy-MM-dd"), EndTime.ToString("yyyy-MM-dd"), (PageIndex - 1) * PageSize, PageSize, GlobalContext.Current.BasicParam);
+            var response = OrderService.SearchOrder(SelectedMenu.TypeId, SearchKey, BeginTime.ToString("yyyy-MM-dd"), EndTime.ToString("yyyy-MM-dd"), (PageIndex - 1) * PageSize, PageSize, GlobalContext.Current.BasicParam);
 
             IsExecuting = false;
             if (!response.Success)
@@ -522,7 +522,7 @@ namespace Vallevik.ViewModel
 
             // The returned-order panel loads status 5 with no keyword or date range, and only the
             // first 10 rows.
-            Task.Factory.StartNew(() => OrderService.SerachOrder(5, string.Empty, string.Empty, string.Empty, 0, 10, GlobalContext.Current.BasicParam))
+            Task.Factory.StartNew(() => OrderService.SearchOrder(5, string.Empty, string.Empty, string.Empty, 0, 10, GlobalContext.Current.BasicParam))
                 .ContinueWith(r =>
                 {
 

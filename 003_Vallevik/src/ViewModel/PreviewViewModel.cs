@@ -105,7 +105,7 @@ namespace Vallevik.ViewModel
         {
             file.InitCloud(CloudConstcs.QINIU_CODE, null, GlobalContext.Current.QiniuInfo?.Domain, Cloud.Enums.LoadEnum.LoadDwConfig);
             file.OnDownloadProcess = (percent, size) => DownloadProgress = percent;
-            file.OnDownloadComplated = task =>
+            file.OnDownloadCompleted = task =>
             {
                 DownloadProgress = 0;
                 if (task.TaskStatus == Model.Enums.TaskStatus.下载完成 && currentFile == task)
@@ -120,9 +120,9 @@ namespace Vallevik.ViewModel
         {
             CurrentPath = file.FullPath;
             Messenger.Default.Send<object>(null, "refreshPreview");
-            if (file.ImageTage != null)
+            if (file.ImageTag != null)
             {
-                Messenger.Default.Send(file.ImageTage, "drawShaps");
+                Messenger.Default.Send(file.ImageTag, "drawShaps");
             }
         }
 
@@ -147,7 +147,7 @@ namespace Vallevik.ViewModel
             {
                 return;
             }
-            CurrentFile.ImageTage = tag;
+            CurrentFile.ImageTag = tag;
             Messenger.Default.Send<object>(null, "showSave");
         }
 

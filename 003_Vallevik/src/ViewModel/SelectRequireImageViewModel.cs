@@ -12,15 +12,15 @@ namespace Vallevik.ViewModel
     /// </summary>
     public class SelectRequireImageViewModel : BaseViewModel
     {
-        private BaseTaskInfo selecetedItem;
+        private BaseTaskInfo selectedItem;
 
-        public BaseTaskInfo SelecetedItem
+        public BaseTaskInfo SelectedItem
         {
-            get { return selecetedItem; }
+            get { return selectedItem; }
             set
             {
-                selecetedItem = value;
-                RaisePropertyChanged("SelecetedItem");
+                selectedItem = value;
+                RaisePropertyChanged("SelectedItem");
             }
         }
 

@@ -53,23 +53,23 @@ namespace Vallevik.Core.View
                         // scaled down to 240 by the Image.
                         var qrImg = qrCode.GetGraphic(20);
 
-                        BitmapImage bitmeImage = new BitmapImage();
+                        BitmapImage bitmapImage = new BitmapImage();
                         // OnLoad reads the whole stream during EndInit, so the image no longer
                         // depends on the stream afterwards.
-                        bitmeImage.CacheOption = BitmapCacheOption.OnLoad;
+                        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
 
                         var ms = new MemoryStream();
                         qrImg.Save(ms, ImageFormat.Jpeg);
                         // Rewind so the decoder reads from the start of the saved JPEG.
                         ms.Position = 0;
 
-                        bitmeImage.BeginInit();
-                        bitmeImage.StreamSource = ms;
-                        bitmeImage.EndInit();
+                        bitmapImage.BeginInit();
+                        bitmapImage.StreamSource = ms;
+                        bitmapImage.EndInit();
                         // Freezing makes the bitmap read-only and usable across threads.
-                        bitmeImage.Freeze();
+                        bitmapImage.Freeze();
 
-                        this.qrImage.Source = bitmeImage;
+                        this.qrImage.Source = bitmapImage;
                     }
                     else
                     {

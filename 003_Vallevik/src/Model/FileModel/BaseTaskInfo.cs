@@ -112,7 +112,7 @@ namespace Vallevik.Model.FileModel
         /// </summary>
         public Action<double, long> OnDownloadProcess { get; set; }
 
-        public Action<FileTask> OnDownloadComplated { get; set; }
+        public Action<FileTask> OnDownloadCompleted { get; set; }
 
         private bool isSelected;
         /// <summary>

@@ -147,20 +147,20 @@ namespace Vallevik.Model.FileModel
             }
         }
 
-        private ImageTag imageTage;
+        private ImageTag imageTag;
         /// <summary>
         /// 批注信息
         /// </summary>
-        public ImageTag ImageTage
+        public ImageTag ImageTag
         {
-            get { return imageTage; }
+            get { return imageTag; }
             set
             {
-                imageTage = value;
-                base.RaisePropertyChanged("ImageTage");
+                imageTag = value;
+                base.RaisePropertyChanged("ImageTag");
 
                 //修图状态
-                RepairStatus = imageTage == null ? Enums.RepairStatus.未返修 : Enums.RepairStatus.返修中;
+                RepairStatus = imageTag == null ? Enums.RepairStatus.未返修 : Enums.RepairStatus.返修中;
             }
         }
 
@@ -305,7 +305,7 @@ namespace Vallevik.Model.FileModel
 
             if (!string.IsNullOrEmpty(imgTag))
             {
-                ImageTage = Newtonsoft.Json.JsonConvert.DeserializeObject<ImageTag>(imgTag);
+                ImageTag = Newtonsoft.Json.JsonConvert.DeserializeObject<ImageTag>(imgTag);
             }
             //描述修图状态
             RepairStatus = Enums.RepairStatus.未返修;
@@ -425,7 +425,7 @@ namespace Vallevik.Model.FileModel
                     ErrorMsg = string.Empty;
                     Console.WriteLine("downlaod ok{0}", Name);
 
-                    OnDownloadComplated?.Invoke(this);
+                    OnDownloadCompleted?.Invoke(this);
                 };
 
                 cloudBase.OnDownloadFailure = (s) =>
@@ -438,7 +438,7 @@ namespace Vallevik.Model.FileModel
 
                     // The same callback fires for both success and failure. Listeners must check
                     // TaskStatus.
-                    OnDownloadComplated?.Invoke(this);
+                    OnDownloadCompleted?.Invoke(this);
                 };
                 #endregion
             }

@@ -40,12 +40,12 @@ namespace Vallevik.Model.FileModel
             }
         }
         #endregion
-        public FolderTask(string forderPath, FolderTask parent, Enums.FileBusinessType businessType)
+        public FolderTask(string folderPath, FolderTask parent, Enums.FileBusinessType businessType)
         {
             FileType = Enums.FileType.Folder;
             FileBusinessType = businessType;
 
-            DirectoryInfo directoryInfo = new DirectoryInfo(forderPath);
+            DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
 
             #region 计算文件夹内文件个数和大小
             // Size and count cover the whole subtree, so a folder holding only nested matching
@@ -135,11 +135,11 @@ namespace Vallevik.Model.FileModel
         /// <summary>
         /// 获取当前目录 下所有文件和子目录中的文件 (后期扩展,更改文件过滤和获取!缩减文件使用)
         /// </summary>
-        /// <param name="serachOption">搜索方式</param>
+        /// <param name="searchOption">搜索方式</param>
         /// <param name="folderTask">指定查询目录,第一次传入null</param>
         /// <param name="childList">返回文件列表</param>
         /// <returns></returns>
-        public IList<FileTask> GetFiles(SearchOption serachOption, FolderTask folderTask, IList<FileTask> childList)
+        public IList<FileTask> GetFiles(SearchOption searchOption, FolderTask folderTask, IList<FileTask> childList)
         {
             if (folderTask == null)
             {
@@ -151,7 +151,7 @@ namespace Vallevik.Model.FileModel
             }
 
             //查询顶级目录
-            if (serachOption == SearchOption.TopDirectoryOnly)
+            if (searchOption == SearchOption.TopDirectoryOnly)
             {
                 // ChildList is null on folders made empty by the disk constructor, so calling this
                 // on one throws.
@@ -182,7 +182,7 @@ namespace Vallevik.Model.FileModel
                     FolderTask f = c as FolderTask;
                     // Recursion shares the same list, so files come out depth-first in ChildList
                     // order.
-                    childList = f.GetFiles(serachOption, f, childList);
+                    childList = f.GetFiles(searchOption, f, childList);
                 }
             }
             return childList;

@@ -50,7 +50,7 @@ namespace Vallevik.ViewModel.UserPages
         {
             loadProducts();
         }
-        #region commands methodes
+        #region commands methods
         /// <summary>
         /// 加载摄影摄影师接单的产品信息
         /// </summary>

@@ -26,7 +26,7 @@ namespace Vallevik.ViewModel.UserPages
         /// <summary>
         /// 打开工作目录
         /// </summary>
-        public ICommand OpenWorDirCommand { get; set; }
+        public ICommand OpenWorkDirCommand { get; set; }
 
         #endregion
 
@@ -35,7 +35,7 @@ namespace Vallevik.ViewModel.UserPages
             SetWorkDirCommand = new RelayCommand(setWorkDir);
             UpdatePwdCommand = new RelayCommand(openModifyPasswordDialog);
             LogoutCommand = new RelayCommand(logout);
-            OpenWorDirCommand = new RelayCommand(openWorDir);
+            OpenWorkDirCommand = new RelayCommand(openWorkDir);
         }
 
         protected override void Load()
@@ -43,7 +43,7 @@ namespace Vallevik.ViewModel.UserPages
         }
 
 
-        #region commands methodes
+        #region commands methods
         /// <summary>
         /// 配置工作文件保存目录
         /// </summary>
@@ -75,7 +75,7 @@ namespace Vallevik.ViewModel.UserPages
         /// <summary>
         /// 打开工作空间
         /// </summary>
-        private void openWorDir()
+        private void openWorkDir()
         {
             // An empty path or a folder that is gone is not opened, since Process.Start would throw.
             if (string.IsNullOrEmpty(GlobalContext.Current.UserConfig.OrderFileRootPath) || !System.IO.Directory.Exists(GlobalContext.Current.UserConfig.OrderFileRootPath))

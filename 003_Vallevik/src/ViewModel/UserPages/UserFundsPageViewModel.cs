@@ -120,7 +120,7 @@ namespace Vallevik.ViewModel.UserPages
             GlobalCommand.RefreshBalance();
         }
 
-        #region commands methodes
+        #region commands methods
         /// <summary>
         /// 查看账户收支记录
         /// </summary>

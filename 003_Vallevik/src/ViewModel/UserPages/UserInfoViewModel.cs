@@ -46,7 +46,7 @@ namespace Vallevik.ViewModel.UserPages
 
         #endregion
 
-        #region Command methodes
+        #region Command methods
 
         /// <summary>
         /// 更新用户信息
@@ -77,7 +77,7 @@ namespace Vallevik.ViewModel.UserPages
             });
         }
         #endregion
-        #region Methodes
+        #region Methods
 
         /// <summary>
         /// 打开修改绑定窗口
@@ -85,7 +85,7 @@ namespace Vallevik.ViewModel.UserPages
         private void openDeposit()
         {
             var types = PhotoStudioService.GetDepositType(GlobalContext.Current.BasicParam);
-            var orders = OrderService.SerachOrder(null, string.Empty, string.Empty, string.Empty, 0, 1000, GlobalContext.Current.BasicParam);
+            var orders = OrderService.SearchOrder(null, string.Empty, string.Empty, string.Empty, 0, 1000, GlobalContext.Current.BasicParam);
             if (!types.Success || !orders.Success)
             {
                 return;
