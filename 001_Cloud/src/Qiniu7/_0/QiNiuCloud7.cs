@@ -195,8 +195,7 @@ namespace Cloud.Qiniu7._0
             ResumeRecord resumeRecord = resumeUploader.recoveryFromResumeRecord(serverFileName);
             // Null means no earlier record exists, so the upload starts over.
             if (resumeRecord == null) { return null; }
-            ResumeInfo resumeInfo = new ResumeInfo() { LastInfo = resumeRecord, LastOffset = resumeRecord.Offset };
-            return resumeInfo;
+            return new ResumeInfo() { LastInfo = resumeRecord, LastOffset = resumeRecord.Offset };
         }
         /// <summary>
         /// 上传方法
