@@ -8,16 +8,16 @@ namespace Vallevik.Converter
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var UserType = System.Convert.ToInt32(values[0]);
-            var HasOldEquipment = System.Convert.ToBoolean(values[1]);
+            var userType = System.Convert.ToInt32(values[0]);
+            var hasOldEquipment = System.Convert.ToBoolean(values[1]);
             var param = System.Convert.ToInt32(parameter);
-            if (HasOldEquipment)
+            if (hasOldEquipment)
             {
-                return UserType == 1 ? GetResult(param) : GetResult(param == 1 ? 0 : 1);
+                return userType == 1 ? GetResult(param) : GetResult(param == 1 ? 0 : 1);
             }
             else
             {
-                return UserType == 1 || UserType == 2 ? GetResult(param) : GetResult(param == 1 ? 0 : 1);
+                return userType == 1 || userType == 2 ? GetResult(param) : GetResult(param == 1 ? 0 : 1);
             }
         }
         private Visibility GetResult(int param)

@@ -726,7 +726,7 @@ namespace Vallevik.ViewModel
                         // Each catalog has a single choice. The first entry from the rejected
                         // order for this catalog decides which item is ticked and which reference
                         // photos come back.
-                        var orprc = refuseOrder.OrderInfo.PhotoRequire.FirstOrDefault(orprc1 => orprc1.CatalogId == prc.Id);
+                        var orprc = refuseOrder.OrderInfo.PhotoRequire.FirstOrDefault(require => require.CatalogId == prc.Id);
                         if (orprc != null && orprc.PhotoRequireId == c.Id)
                         {
                             c.IsSelected = true;
@@ -745,7 +745,7 @@ namespace Vallevik.ViewModel
                 // is marked default.
                 if (!IsRefuseOrder)
                 {
-                    var photoRequireInfo = prc.Items.FirstOrDefault(it2 => it2.IsDefault);
+                    var photoRequireInfo = prc.Items.FirstOrDefault(item => item.IsDefault);
                     if (photoRequireInfo != null)
                     {
                         photoRequireInfo.isSelected = true;

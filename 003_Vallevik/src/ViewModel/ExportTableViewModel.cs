@@ -222,8 +222,8 @@ namespace Vallevik.ViewModel
                  EndDate.Year.ToString() + month2 + EndDate.Day.ToString() + @"-finance.xlsx";
                 ExcelFileName = fileName;
 
-                string FULL_PATH = OutputDir.FullName + Path.DirectorySeparatorChar + fileName;
-                FileInfo fi = new FileInfo(FULL_PATH);
+                string fullPath = OutputDir.FullName + Path.DirectorySeparatorChar + fileName;
+                FileInfo fi = new FileInfo(fullPath);
                 // An existing file with the same name is deleted first, so the save replaces it.
                 if (fi.Exists)
                 {
