@@ -218,7 +218,7 @@ namespace Vallevik.Tests
             Assert.True(PhotoStudioService.SendWithdrawalSms(studio).Result);
             var phone = PhotoStudioService.GetPhotoStudioInfo(studio).Result.PhoneNumber;
             Assert.Equal("可用余额不足", PhotoStudioService.Withdrawal(50, fixture.Server.SmsCode(phone), studio).Error.Message);
-            Assert.Empty(PhotoStudioService.GetGetWithdrawList(0, 10, studio).Result.Items);
+            Assert.Empty(PhotoStudioService.GetWithdrawList(0, 10, studio).Result.Items);
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace Vallevik.Tests
             Assert.True(PhotoStudioService.Withdrawal(15, fixture.Server.SmsCode(studioPhone), studio).Result);
 
             Assert.Equal(25, PhotoStudioService.GetPhotoStudioInfo(studio).Result.Balance);
-            Assert.Equal(15, Assert.Single(PhotoStudioService.GetGetWithdrawList(0, 30, studio).Result.Items).Amount);
+            Assert.Equal(15, Assert.Single(PhotoStudioService.GetWithdrawList(0, 30, studio).Result.Items).Amount);
             Assert.Equal(new[] { "提现", "订单收入" }, PhotoStudioService.GetAccountRecordList(0, 30, studio).Result.Items.Select(i => i.BusinessTypeText));
         }
 

@@ -9,17 +9,17 @@ using System.Windows.Interactivity;
 namespace Vallevik.Behaviors
 {
     /// <summary>
-    /// On Tab, moves focus to the attached control whose DisplayPlayIndex is one higher.
+    /// On Tab, moves focus to the attached control whose DisplayIndex is one higher.
     /// </summary>
     public class TabIndexBehavior : Behavior<Control>
     {
-        public static readonly DependencyProperty DisplayPlayIndexProperty =
-            DependencyProperty.Register("DisplayPlayIndex", typeof(int), typeof(TabIndexBehavior), new PropertyMetadata(0));
+        public static readonly DependencyProperty DisplayIndexProperty =
+            DependencyProperty.Register("DisplayIndex", typeof(int), typeof(TabIndexBehavior), new PropertyMetadata(0));
 
-        public int DisplayPlayIndex
+        public int DisplayIndex
         {
-            get { return (int)GetValue(DisplayPlayIndexProperty); }
-            set { SetValue(DisplayPlayIndexProperty, value); }
+            get { return (int)GetValue(DisplayIndexProperty); }
+            set { SetValue(DisplayIndexProperty, value); }
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Vallevik.Behaviors
                 return;
             }
             // Tag holds the index, and lookups convert it back with Convert.ToInt32.
-            AssociatedObject.Tag = DisplayPlayIndex;
+            AssociatedObject.Tag = DisplayIndex;
             FocusList.Add(AssociatedObject);
             AssociatedObject.KeyDown += new KeyEventHandler(AssociatedObject_KeyDown);
 

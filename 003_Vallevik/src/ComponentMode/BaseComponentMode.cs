@@ -44,7 +44,7 @@ namespace Vallevik.ComponentMode
 
         }
 
-        public virtual void OnMouseLevel()
+        public virtual void OnMouseLeave()
         {
 
         }

@@ -76,9 +76,9 @@ namespace Vallevik.ComponentMode
             ellipse = null;
         }
 
-        public override void OnMouseLevel()
+        public override void OnMouseLeave()
         {
-            base.OnMouseLevel();
+            base.OnMouseLeave();
         }
     }
 }

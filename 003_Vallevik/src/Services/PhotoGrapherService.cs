@@ -17,17 +17,17 @@ namespace Vallevik.Services
         /// <summary>
         /// 充值记录
         /// </summary>
-        /// <param name="shipCount"></param>
+        /// <param name="skipCount"></param>
         /// <param name="pageSize"></param>
         /// <param name="basicParam"></param>
         /// <returns></returns>
-        public static ApiResponse<BalanceRecord> GetRechargeRecordList(int shipCount, int pageSize, BasicParam basicParam)
+        public static ApiResponse<BalanceRecord> GetRechargeRecordList(int skipCount, int pageSize, BasicParam basicParam)
         {
             // Paging follows skip/take: SkipCount is the number of records already shown, so page
             // 3 of 20 sends SkipCount 40 and MaxResultCount 20.
             return HttpService.GetResponse<BalanceRecord>("/api/services/app/photographer/GetRechargeList", new
             {
-                SkipCount = shipCount,
+                SkipCount = skipCount,
                 MaxResultCount = pageSize
             }, basicParam);
         }

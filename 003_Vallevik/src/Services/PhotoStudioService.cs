@@ -32,16 +32,16 @@ namespace Vallevik.Services
         /// <summary>
         /// 获取提现历史记录
         /// </summary>
-        /// <param name="shipCount"></param>
+        /// <param name="skipCount"></param>
         /// <param name="pageSize"></param>
         /// <param name="basicParam"></param>
         /// <returns></returns>
-        public static ApiResponse<BalanceRecord> GetGetWithdrawList(int shipCount, int pageSize, BasicParam basicParam)
+        public static ApiResponse<BalanceRecord> GetWithdrawList(int skipCount, int pageSize, BasicParam basicParam)
         {
             // SkipCount counts records, not pages: page 2 of 10 sends SkipCount 10.
             return HttpService.GetResponse<BalanceRecord>("/api/services/app/studio/GetWithdrawList", new
             {
-                SkipCount = shipCount,
+                SkipCount = skipCount,
                 MaxResultCount = pageSize
             }, basicParam);
         }

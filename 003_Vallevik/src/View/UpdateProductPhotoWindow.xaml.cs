@@ -69,7 +69,7 @@ namespace Vallevik.View
         /// A click while the original photo is uploading is ignored; the flag is cleared only in
         /// resetUploadingFlag.
         /// </summary>
-        private void OriginalGird_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void OriginalGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (originalPhotoUploading)
             {

@@ -285,7 +285,7 @@ namespace Vallevik.ViewModel
             OnPageIndexChangedCommand = new RelayCommand(() => Task.Factory.StartNew(this.SearchOrderCore), false);
             SearchOrderCommand = new RelayCommand(SearchOrder, false);
             SearchRefuseOrderListCommand = new RelayCommand(SearchRefuseOrderList, false);
-            OrderCommand = new RelayCommand<OrderCommand>(_OrderCommand, false);
+            OrderCommand = new RelayCommand<OrderCommand>(ExecuteOrderCommand, false);
         }
 
         #region METHODS
@@ -576,7 +576,7 @@ namespace Vallevik.ViewModel
                 });
         }
 
-        private void _OrderCommand(OrderCommand command)
+        private void ExecuteOrderCommand(OrderCommand command)
         {
             // Commands carry only an order guid, so an order that is no longer on the current page
             // is ignored.

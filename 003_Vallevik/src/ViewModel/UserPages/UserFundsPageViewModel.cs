@@ -179,7 +179,7 @@ namespace Vallevik.ViewModel.UserPages
                 }
                 else
                 {
-                    response = PhotoStudioService.GetGetWithdrawList((rwPageIndex - 1) * PageSize, PageSize, GlobalContext.Current.BasicParam);
+                    response = PhotoStudioService.GetWithdrawList((rwPageIndex - 1) * PageSize, PageSize, GlobalContext.Current.BasicParam);
                 }
                 if (!response.Success)
                 {
